@@ -27,7 +27,8 @@ namespace ValraTo
     /// </summary>
     public class WELSATRO64BitBandObject : System.Windows.Forms.UserControl,
                            IObjectWithSite,      // Interface for (un) registration with Explorer
-        IDeskBand     // The actual interface
+        IDeskBand,     // The actual interface
+        IInputObject   // Focus and keys from the browser
     {
 
 
@@ -158,6 +159,35 @@ namespace ValraTo
         #endregion
 
         #region Implementation of IObjectWithSite
+        #region SetSite
+        /// <summary>
+        /// Called by the browser with its site when the band is created, and with null when it is taken down.
+        /// The site's service provider hands out the browser.
+        /// </summary>
+        /// <param name="pUnkSite"></param>
+        public virtual void SetSite(Object pUnkSite)
+        {
+            TORRADOR.GARVARO.Util.Safe.ReleaseComObject(this.BandObjectSite);
+            TORRADOR.GARVARO.Util.Safe.ReleaseComObject(this.browser);
+            this.BandObjectSite = null;
+            this.browser = null;
+            this.Explorer = null;
+            this.BrowserName = string.Empty;
+
+            this.BandObjectSite = pUnkSite as IInputObjectSite;
+            if (this.BandObjectSite != null)
+            {
+                Guid SID_SWebBrowserApp = new Guid("0002DF05-0000-0000-C000-000000000046");
+                Guid IID_IWebBrowser2 = new Guid("D30C1661-CDAF-11D0-8A3E-00C04FC9E26E");
+                object webBrowser;
+                ((_IServiceProvider)this.BandObjectSite).QueryService(ref SID_SWebBrowserApp, ref IID_IWebBrowser2, out webBrowser);
+                this.browser = (SHDocVw.WebBrowser)webBrowser;
+                this.Explorer = webBrowser as SHDocVw.WebBrowserClass;
+                this.BrowserName = this.browser.Name;
+                OnExplorerAttached(EventArgs.Empty);
+            }
+        }
+        #endregion
         #region GetSite
         /// <summary>
         /// Returns the current set site object.  This is used by the band object to return the site object that is currently set
@@ -771,12 +801,12 @@ namespace ValraTo
                     TORRADOR.GARVARO.Util.XMLUtil.SetChildElement(xmlID, "id",
                                                         ((int)currentImage.ImageID).ToString());
                     TORRADOR.GARVARO.Util.XMLUtil.SetChildElement(xmlID, "type",
-                                                        ((int)TORRADOR.GARVARO.Util.BOBID.BOB_TYPE.BOB_BMP).ToString());
+                                                        ((int)TORRADOR.GARVARO.Util.BOBID.DWImageID(TORRADOR.GARVARO.Util.BOBID.BOB_BMP)).ToString());
                     uint bobDataType = 0;
 
                     Image bobData =
                         this.m_garvaroPictBox.Transform(
-                                TORRADOR.GARVARO.Lite.GARVAROPictBox.TRANSFORM.TRANSFORM_NONE);
+                                TORRADOR.GARVARO.Lite.GARVAROPictBox.TRANSFORM.EXCLUDE_SCALE);
 
                     imgStream = GetImageStream(ref bobDataType, bobData);
 
@@ -1165,7 +1195,7 @@ namespace ValraTo
                 else
                 {
                     //Get the absolute path of the .NET application executable file
-                    String absolutePath = Assembly.GetExecutingAssembly().Location.Replace("64Version\\ValraTo.dll", "") + "PDNotes.exe";
+                    String absolutePath = Assembly.GetExecutingAssembly().Location.Replace("64Version" + Path.DirectorySeparatorChar + "ValraTo.dll", "") + "PDNotes.exe";
                     //open the absolute path of 32 bit .NET application executable file because 64 bit .NET not supported
 
                     ProcessStartInfo info = new ProcessStartInfo(absolutePath);

@@ -184,14 +184,75 @@ namespace TORRADOR.GARVARO.GARVAROUtil
 		}
 		
 		/// <summary>
-		/// Always returns the default cursor and leaves enResult unchanged, though it still
-		/// refreshes the handle rectangles.
+		/// Refreshes the handle rectangles from rc and finds the handle whose hot spot holds pt,
+		/// among those DrawSelectionTrackers shows in this mode. enResult gets that handle's
+		/// border (RB_NONE when there is none) and the result is its sizing cursor, or the
+		/// default cursor.
 		/// </summary>
 		public Cursor CursorCheck(Rectangle rc, Point pt, ref RESIZE_BORDER enResult)
 		{
 			InitTrackerRects(rc);
 			Cursor HResult = Cursors.Default;
+			enResult = RESIZE_BORDER.RB_NONE;
+
+			// Corners come first, since their hot spots overlap the edges' near small pictures.
+			if (IsShown(RESIZE_BORDER.RB_TOPLEFT) && m_TopLeftHotSpot.Contains(pt))
+				enResult = RESIZE_BORDER.RB_TOPLEFT;
+			else if (IsShown(RESIZE_BORDER.RB_TOPRIGHT) && m_TopRightHotSpot.Contains(pt))
+				enResult = RESIZE_BORDER.RB_TOPRIGHT;
+			else if (IsShown(RESIZE_BORDER.RB_BOTTOMLEFT) && m_BottomLeftHotSpot.Contains(pt))
+				enResult = RESIZE_BORDER.RB_BOTTOMLEFT;
+			else if (IsShown(RESIZE_BORDER.RB_BOTTOMRIGHT) && m_BottomRightHotSpot.Contains(pt))
+				enResult = RESIZE_BORDER.RB_BOTTOMRIGHT;
+			else if (IsShown(RESIZE_BORDER.RB_TOP) && m_TopCenterHotSpot.Contains(pt))
+				enResult = RESIZE_BORDER.RB_TOP;
+			else if (IsShown(RESIZE_BORDER.RB_BOTTOM) && m_BottomCenterHotSpot.Contains(pt))
+				enResult = RESIZE_BORDER.RB_BOTTOM;
+			else if (IsShown(RESIZE_BORDER.RB_LEFT) && m_CenterLeftHotSpot.Contains(pt))
+				enResult = RESIZE_BORDER.RB_LEFT;
+			else if (IsShown(RESIZE_BORDER.RB_RIGHT) && m_CenterRightHotSpot.Contains(pt))
+				enResult = RESIZE_BORDER.RB_RIGHT;
+
+			switch (enResult)
+			{
+				case RESIZE_BORDER.RB_TOPLEFT:
+				case RESIZE_BORDER.RB_BOTTOMRIGHT:
+					HResult = Cursors.SizeNWSE;
+					break;
+				case RESIZE_BORDER.RB_TOPRIGHT:
+				case RESIZE_BORDER.RB_BOTTOMLEFT:
+					HResult = Cursors.SizeNESW;
+					break;
+				case RESIZE_BORDER.RB_TOP:
+				case RESIZE_BORDER.RB_BOTTOM:
+					HResult = Cursors.SizeNS;
+					break;
+				case RESIZE_BORDER.RB_LEFT:
+				case RESIZE_BORDER.RB_RIGHT:
+					HResult = Cursors.SizeWE;
+					break;
+			}
 			return HResult;
+		}
+
+		/// <summary>
+		/// Whether DrawSelectionTrackers draws the handle of this border.
+		/// </summary>
+		private bool IsShown(RESIZE_BORDER enBorder)
+		{
+			if (m_trackerMode == TRACKERMODE.CROPPING)
+				return true;
+			switch (m_imageAlignment)
+			{
+				case TORRADOR.GARVARO.Lite.GARVAROPictBox.PicAlignOptions.Left:
+					return enBorder == RESIZE_BORDER.RB_BOTTOM || enBorder == RESIZE_BORDER.RB_BOTTOMRIGHT || enBorder == RESIZE_BORDER.RB_RIGHT;
+				case TORRADOR.GARVARO.Lite.GARVAROPictBox.PicAlignOptions.Center:
+					return enBorder == RESIZE_BORDER.RB_BOTTOMLEFT || enBorder == RESIZE_BORDER.RB_BOTTOM || enBorder == RESIZE_BORDER.RB_BOTTOMRIGHT
+						|| enBorder == RESIZE_BORDER.RB_LEFT || enBorder == RESIZE_BORDER.RB_RIGHT;
+				case TORRADOR.GARVARO.Lite.GARVAROPictBox.PicAlignOptions.Right:
+					return enBorder == RESIZE_BORDER.RB_BOTTOMLEFT || enBorder == RESIZE_BORDER.RB_BOTTOM || enBorder == RESIZE_BORDER.RB_LEFT;
+			}
+			return false;
 		}
 		#endregion		// Members
 	}

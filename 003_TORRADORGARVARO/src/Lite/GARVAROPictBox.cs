@@ -629,7 +629,7 @@ namespace TORRADOR.GARVARO.Lite
             if (bSize)
             {
                 Rectangle cRect = new Rectangle(0, 0, nXSizer, nYSizer);
-                GARVAROEvent.Fire(d, this, new GARVAROEventArgs(GARVAROEventID.ChangeSizeRequest, cRect));
+                GARVAROEvent.Fire(d, this, new GARVAROEventArgs(GARVAROEventID.ChangeImageSize, cRect));
             }
         }
 
@@ -858,8 +858,8 @@ namespace TORRADOR.GARVARO.Lite
                 g.DrawRectangle(pen, DrawingRect);
                 GARVAROUtil.CRectTracker.TRACKERMODE recTrackerMode = 
                     bCropping 
-                    ? GARVAROUtil.CRectTracker.TRACKERMODE.SELECTION : 
-                      GARVAROUtil.CRectTracker.TRACKERMODE.RESIZE;
+                    ? GARVAROUtil.CRectTracker.TRACKERMODE.CROPPING : 
+                      GARVAROUtil.CRectTracker.TRACKERMODE.SIZING;
                 GARVAROUtil.CRectTracker recTracker = 
                     new GARVAROUtil.CRectTracker(recTrackerMode);
                 recTracker.ImageAlignment = m_imageTransforms.ImageAlignment;
@@ -1730,11 +1730,52 @@ namespace TORRADOR.GARVARO.Lite
                                           Point cursorLoc,
                                           Control whoGetsCapture)
         {
+            if (e.Button != MouseButtons.Left || !HasImage)
+            {
+                return;
+            }
+
+            m_enRBorder = RESIZE_BORDER.RB_NONE;
+            if (m_HandleBoxCurrentState != HANDLEBOX.OFF)
+            {
+                GetTracker().CursorCheck(DrawingRect, cursorLoc, ref m_enRBorder);
+            }
+
+            if (m_enRBorder == RESIZE_BORDER.RB_NONE)
+            {
+                // A click on the picture opens its link: on the button going up when single
+                // clicks are chosen, else on the double click.
+                m_bUseSingleClick = !LitePrefsReg.DoubleClickURL;
+                return;
+            }
+
+            // A handle is grabbed. The state before the drag is kept for undo, and the drag is
+            // measured from where it starts.
+            Push(m_imageTransforms);
+            m_ImageTrStart = m_imageTransforms;
+            m_ptStart = cursorLoc;
+            m_ptStartLoc = m_rPictureLoc;
+            m_carryScale = m_GARVAROImage.PersistScale;
+            m_bDragging = true;
+            whoGetsCapture.Capture = true;
+            GARVAROEvent.Fire(d, this, GARVAROEventID.ImageResizeStart);
         }
 
         //---------------------------------------------------------
         private void GARVAROPictBox_MouseDown(object sender, System.Windows.Forms.MouseEventArgs e)
         {
+            Combined_MouseDown(sender, e, new Point(e.X, e.Y), this);
+        }
+
+        //---------------------------------------------------------
+        private GARVAROUtil.CRectTracker GetTracker()
+        {
+            GARVAROUtil.CRectTracker recTracker = new GARVAROUtil.CRectTracker(
+                m_HandleBoxCurrentState == HANDLEBOX.CROPPING
+                ? GARVAROUtil.CRectTracker.TRACKERMODE.CROPPING
+                : GARVAROUtil.CRectTracker.TRACKERMODE.SIZING);
+            recTracker.ImageAlignment = m_imageTransforms.ImageAlignment;
+            return recTracker;
         }
 
         private Size GetMaxSize()
@@ -1763,6 +1804,19 @@ namespace TORRADOR.GARVARO.Lite
                                         MouseEventArgs e,
                                         Control whoLosesCapture)
         {
+            if (!m_bDragging)
+            {
+                return;
+            }
+            m_bDragging = false;
+            whoLosesCapture.Capture = false;
+
+            m_rPictureSize = GetTransformedSize(TRANSFORM.INCLUDE_SCALE);
+            AdjustSize(m_HandleBoxCurrentState == HANDLEBOX.CROPPING);
+            AlignImage();
+            GARVAROEvent.Fire(d, this, GARVAROEventID.ImageResizeStop);
+            Dirty = true;
+            Invalidate();
         }
 
         private void GARVAROPictBox_DoubleClick(object sender, System.EventArgs e)
@@ -1842,6 +1896,123 @@ namespace TORRADOR.GARVARO.Lite
                                           Point cursorLoc,
                                           Control caller)
         {
+            if (!m_bDragging)
+            {
+                // Over a handle the pointer shows the way it sizes.
+                RESIZE_BORDER enBorder = RESIZE_BORDER.RB_NONE;
+                caller.Cursor = (m_HandleBoxCurrentState != HANDLEBOX.OFF)
+                    ? GetTracker().CursorCheck(DrawingRect, cursorLoc, ref enBorder)
+                    : m_defaultCursor;
+                return;
+            }
+
+            int dx = cursorLoc.X - m_ptStart.X;
+            int dy = cursorLoc.Y - m_ptStart.Y;
+            if (m_HandleBoxCurrentState == HANDLEBOX.SCALING)
+            {
+                ScaleDrag(dx, dy);
+            }
+            else
+            {
+                CropDrag(dx, dy);
+            }
+            AdjustSize(m_HandleBoxCurrentState == HANDLEBOX.CROPPING);
+            AlignImage();
+            Invalidate();
+        }
+
+        //---------------------------------------------------------
+        private void ScaleDrag(int dx, int dy)
+        {
+            // The picture as shown when the drag started: the crop, turned, at the starting scale.
+            Size szTurned = GetTransformedSize(TRANSFORM.EXCLUDE_SCALE);
+            float fWidth = szTurned.Width * m_carryScale;
+            float fHeight = szTurned.Height * m_carryScale;
+
+            // Handles on the left grow the picture when dragged left. A handle on an edge sizes
+            // one way and the other follows, keeping the picture's shape.
+            if (m_enRBorder == RESIZE_BORDER.RB_LEFT || m_enRBorder == RESIZE_BORDER.RB_BOTTOMLEFT)
+            {
+                dx = -dx;
+            }
+            float fNewWidth = fWidth + dx;
+            float fNewHeight = fHeight + dy;
+            if (m_enRBorder == RESIZE_BORDER.RB_LEFT || m_enRBorder == RESIZE_BORDER.RB_RIGHT)
+            {
+                fNewHeight = fNewWidth * fHeight / fWidth;
+            }
+            else if (m_enRBorder == RESIZE_BORDER.RB_BOTTOM)
+            {
+                fNewWidth = fNewHeight * fWidth / fHeight;
+            }
+            Size szNew = new Size(Math.Max(MIN_IMAGEWIDTH, (int)fNewWidth), Math.Max(MIN_IMAGEHEIGHT, (int)fNewHeight));
+
+            // GetScaleFactor measures against the crop, which a quarter turn shows the other way round.
+            if (szTurned.Width != m_imageTransforms.Crop.Width)
+            {
+                szNew = new Size(szNew.Height, szNew.Width);
+            }
+            float fScale = GetScaleFactor(szNew);
+            m_GARVAROImage.PersistScale = fScale;
+            m_imageTransforms.Scale = new Matrix(fScale, 0, 0, fScale, 0, 0);
+            m_rPictureSize = GetTransformedSize(TRANSFORM.INCLUDE_SCALE);
+        }
+
+        //---------------------------------------------------------
+        private void CropDrag(int dx, int dy)
+        {
+            // The picture as shown when the drag started, with the grabbed sides moved by the
+            // pointer; it keeps at least one pixel each way.
+            Matrix mTransform = GetTransform();
+            Point[] points = new Point[] {
+                                    new Point(m_ImageTrStart.Crop.Left, m_ImageTrStart.Crop.Top),
+                                    new Point(m_ImageTrStart.Crop.Right, m_ImageTrStart.Crop.Bottom)
+                                 };
+            mTransform.TransformPoints(points);
+            Rectangle rShown = Rectangle.FromLTRB(
+                Math.Min(points[0].X, points[1].X), Math.Min(points[0].Y, points[1].Y),
+                Math.Max(points[0].X, points[1].X), Math.Max(points[0].Y, points[1].Y));
+            int iLeft = rShown.Left, iTop = rShown.Top, iRight = rShown.Right, iBottom = rShown.Bottom;
+            switch (m_enRBorder)
+            {
+                case RESIZE_BORDER.RB_LEFT:
+                case RESIZE_BORDER.RB_TOPLEFT:
+                case RESIZE_BORDER.RB_BOTTOMLEFT:
+                    iLeft = Math.Min(iLeft + dx, iRight - 1);
+                    break;
+                case RESIZE_BORDER.RB_RIGHT:
+                case RESIZE_BORDER.RB_TOPRIGHT:
+                case RESIZE_BORDER.RB_BOTTOMRIGHT:
+                    iRight = Math.Max(iRight + dx, iLeft + 1);
+                    break;
+            }
+            switch (m_enRBorder)
+            {
+                case RESIZE_BORDER.RB_TOP:
+                case RESIZE_BORDER.RB_TOPLEFT:
+                case RESIZE_BORDER.RB_TOPRIGHT:
+                    iTop = Math.Min(iTop + dy, iBottom - 1);
+                    break;
+                case RESIZE_BORDER.RB_BOTTOM:
+                case RESIZE_BORDER.RB_BOTTOMLEFT:
+                case RESIZE_BORDER.RB_BOTTOMRIGHT:
+                    iBottom = Math.Max(iBottom + dy, iTop + 1);
+                    break;
+            }
+
+            // Back into the picture's own pixels, where the crop may grow again up to the picture.
+            mTransform.Invert();
+            points = new Point[] { new Point(iLeft, iTop), new Point(iRight, iBottom) };
+            mTransform.TransformPoints(points);
+            Rectangle rCrop = Rectangle.FromLTRB(
+                Math.Min(points[0].X, points[1].X), Math.Min(points[0].Y, points[1].Y),
+                Math.Max(points[0].X, points[1].X), Math.Max(points[0].Y, points[1].Y));
+            rCrop.Intersect(new Rectangle(0, 0, Image.Width, Image.Height));
+            if (rCrop.Width > 0 && rCrop.Height > 0)
+            {
+                m_imageTransforms.Crop = rCrop;
+                m_rPictureSize = GetTransformedSize(TRANSFORM.INCLUDE_SCALE);
+            }
         }
 
         protected override void OnPaintBackground(PaintEventArgs pevent)
@@ -2018,6 +2189,18 @@ namespace TORRADOR.GARVARO.Lite
         //---------------------------------------------------------
         public void PrintImage(PrintPageEventArgs e, bool bToPrinter)
         {
+            if (!HasImage)
+            {
+                return;
+            }
+            // The size PrintGetRequiredSize gives, in the page's hundredths of an inch, at the
+            // top left of the margins.
+            Size sz = PrintGetRequiredSize(e);
+            using (Image img = Transform(TRANSFORM.INCLUDE_SCALE))
+            {
+                e.Graphics.InterpolationMode = InterpolationMode.High;
+                e.Graphics.DrawImage(img, new Rectangle(e.MarginBounds.Location, sz));
+            }
         }
 
         public bool Expose
@@ -2396,7 +2579,93 @@ namespace TORRADOR.GARVARO.Lite
         //---------------------------------------------------------
         public bool Drop(IDataObject iData)
         {
-            return true;
+            bool bResult = false;
+            try
+            {
+                if (iData == null)
+                {
+                    return false;
+                }
+
+                Image img = null;
+                GARVAROClipboardImage clipImage = 
+                    iData.GetData(DataFormats.GetFormat("GARVAROClipboardImage").Name) as GARVAROClipboardImage;
+                if (clipImage != null)
+                {
+                    try
+                    {
+                        // The box keeps a picture of its own: the clipboard may hand back the
+                        // very picture another box shows.
+                        img = (Image)clipImage.Image.Clone();
+                    }
+                    catch (Exception e)
+                    {
+                        // A picture cut and released in this process is gone; the plain
+                        // picture is taken instead.
+                        GARVAROLogger.Error("GARVAROPictBox:Drop", e);
+                        clipImage = null;
+                    }
+                }
+                if (img == null && iData.GetDataPresent(DataFormats.Bitmap))
+                {
+                    img = (Image)((Image)iData.GetData(DataFormats.Bitmap)).Clone();
+                }
+                if (img == null && iData.GetDataPresent(DataFormats.FileDrop))
+                {
+                    foreach (string sFile in (string[])iData.GetData(DataFormats.FileDrop))
+                    {
+                        if (IsImageFile(sFile))
+                        {
+                            img = NoteImage.LocalizeImage(Image.FromFile(sFile));
+                            break;
+                        }
+                    }
+                }
+                if (img == null)
+                {
+                    return false;
+                }
+
+                if (m_GARVAROImage == null)
+                {
+                    m_GARVAROImage = new GARVAROImage();
+                }
+                m_GARVAROImage.Image = img;
+                LoadImage(m_GARVAROImage, true);
+
+                if (clipImage != null)
+                {
+                    // Undo goes back to the picture as it came, before its own transforms.
+                    Push(m_imageTransforms);
+                    m_imageTransforms.Scale = clipImage.Scale;
+                    m_imageTransforms.Rotation = clipImage.Rotation;
+                    m_imageTransforms.Crop = clipImage.Crop;
+                    m_imageTransforms.Dest = clipImage.Dest;
+                    m_imageTransforms.ImageAlignment = clipImage.ImageAlignment;
+                    m_imageTransforms.Transparency = clipImage.Transparency;
+                    m_imageTransforms.TransBGColor = clipImage.TransBGColor;
+                    m_imageTransforms.ToolTip = clipImage.ToolTip;
+                    m_imageTransforms.URL = clipImage.URL;
+                    m_GARVAROImage.PersistScale = clipImage.PersistScale;
+                    m_rPictureSize = GetTransformedSize(TRANSFORM.INCLUDE_SCALE);
+                    SetToolTip(m_imageTransforms.ToolTip);
+                    AlignImage();
+
+                    GARVAROEvent.Fire(d, this, GARVAROEventID.ImageLoadBegin);
+                    AdjustSize(false);
+                    GARVAROEvent.Fire(d, this, GARVAROEventID.ImageLoadEnd);
+                }
+
+                GARVAROEvent.Fire(d, this, GARVAROEventID.ImageChanged);
+                Dirty = true;
+                Invalidate();
+                bResult = true;
+            }
+            catch (Exception e)
+            {
+                GARVAROLogger.Error("GARVAROPictBox:Drop", e);
+            }
+            return bResult;
         }
         private void mnuPastePicture_Click(object sender, EventArgs e){Paste();}
         private void mnuCopyPicture_Click(object sender, EventArgs e){Copy();}
@@ -2404,28 +2673,53 @@ namespace TORRADOR.GARVARO.Lite
         {
             // The properties dialog is requested through the event chain. This control does not
             // open it itself.
-            GARVAROEvent.Fire(d, this, new GARVAROEventArgs(GARVAROEventID.ImagePropRequest));    
+            GARVAROEvent.Fire(d, this, new GARVAROEventArgs(GARVAROEventID.ImageProperties));    
         }
         private void mnuCutPicture_Click(object sender, EventArgs e) {Cut();}
 
         private void mnuNinetyCW_DrawItem(object sender, DrawItemEventArgs e)
         {
-
+            DrawMenuItem((MenuItem)sender, e);
         }
 
         private void mnuNinetyCCW_DrawItem(object sender, DrawItemEventArgs e)
         {
-
+            DrawMenuItem((MenuItem)sender, e);
         }
 
         private void mnuNinetyCW_MeasureItem(object sender, MeasureItemEventArgs e)
         {
-
+            MeasureMenuItem((MenuItem)sender, e);
         }
 
         private void mnuNinetyCCW_MeasureItem(object sender, MeasureItemEventArgs e)
         {
+            MeasureMenuItem((MenuItem)sender, e);
+        }
 
+        //---------------------------------------------------------
+        private void MeasureMenuItem(MenuItem item, MeasureItemEventArgs e)
+        {
+            // Room for the check mark, then the text in the menu font.
+            SizeF szText = e.Graphics.MeasureString(item.Text, SystemInformation.MenuFont);
+            e.ItemWidth = SystemInformation.MenuCheckSize.Width + (int)Math.Ceiling(szText.Width);
+            e.ItemHeight = Math.Max(SystemInformation.MenuHeight, (int)Math.Ceiling(szText.Height));
+        }
+
+        //---------------------------------------------------------
+        private void DrawMenuItem(MenuItem item, DrawItemEventArgs e)
+        {
+            e.DrawBackground();
+            Color textColor = item.Enabled ? e.ForeColor : SystemColors.GrayText;
+            using (SolidBrush brush = new SolidBrush(textColor))
+            using (StringFormat format = new StringFormat())
+            {
+                format.LineAlignment = StringAlignment.Center;
+                RectangleF rText = new RectangleF(
+                    e.Bounds.Left + SystemInformation.MenuCheckSize.Width, e.Bounds.Top,
+                    e.Bounds.Width - SystemInformation.MenuCheckSize.Width, e.Bounds.Height);
+                e.Graphics.DrawString(item.Text, SystemInformation.MenuFont, brush, rText, format);
+            }
         }
 
         //---------------------------------------------------------
@@ -2505,7 +2799,19 @@ namespace TORRADOR.GARVARO.Lite
         //---------------------------------------------------------
         private void InvokeURL()
         {
-
+            string sCommand = Safe.Str(CommandPath);
+            if (IsExecutableURL(sCommand))
+            {
+                try
+                {
+                    // The system opens the address with its handler, such as the web browser.
+                    System.Diagnostics.Process.Start(sCommand);
+                }
+                catch (Exception e)
+                {
+                    GARVAROLogger.Error("GARVAROPictBox:InvokeURL", e);
+                }
+            }
         }
 
         //---------------------------------------------------------

@@ -210,7 +210,7 @@ namespace TORRADOR.GARVARO.Lite
 			try
 			{
 				DWORD dwLength = 0;
-				if ( bstream.Read(ref dwLength) )
+				if ( bstream.Read(out dwLength) )
 				{
 					DWORD dwBMP = BitConverter.ToUInt32(System.Text.Encoding.ASCII.GetBytes("BMP_"), 0);
 					DWORD dwDIB = BitConverter.ToUInt32(System.Text.Encoding.ASCII.GetBytes("DIB_"), 0);
@@ -229,7 +229,7 @@ namespace TORRADOR.GARVARO.Lite
 						System.Array.Copy(lfileSize, 0, szHdr, 2, lfileSize.Length);
 						// read the bitmap header.
 						byte[] szbmpHdr = null;
-						if (bstream.Read(ref szbmpHdr, 36))
+						if (bstream.Read(out szbmpHdr, 36))
 						{
 							short sBPP = BitConverter.ToInt16(szbmpHdr, 14);
 							int dwNumColors = BitConverter.ToInt32(szbmpHdr, 32);
@@ -930,52 +930,52 @@ namespace TORRADOR.GARVARO.Lite
 			short ap = 0; 
 			// The first short is the format version. A value above 0 means extra fields follow the
 			// image data, read below.
-			bstream.Read(ref ap);
+			bstream.Read(out ap);
 			int ap2 = 0;
-			bstream.Read(ref ap2);
+			bstream.Read(out ap2);
 			// Stored values are enum plus one, as in the XML form.
 			this.Align = (GARVAROPictBox.PicAlignOptions)(ap2 - 1);
 
-			bstream.Read(ref ap2);
+			bstream.Read(out ap2);
 			this.Transparency = (GARVAROPictBox.PicTransparencyOptions)(ap2 - 1);
 
 			string szCommand = null;
-			bstream.Read(ref szCommand);
+			bstream.Read(out szCommand);
 			this.CommandPath = szCommand;
 
 			string szToolTip = null;
-			bstream.Read(ref szToolTip);
+			bstream.Read(out szToolTip);
 			this.ToolTip = szToolTip;
 
 			// Read the image format.
-			bstream.Read(ref ap2);
+			bstream.Read(out ap2);
 			short available = 0;
-			bstream.Read(ref available);
+			bstream.Read(out available);
 			// A flag other than 1 means no picture was stored, and the image fields are not read
 			// at all.
 			if (available == 1)
 			{
 				uint imgType = 0;
-				bstream.Read(ref imgType);
+				bstream.Read(out imgType);
 				GARVAROImage.ImageID = imgType;
 
 				string szNote = null;
-				bstream.Read(ref szNote);
+				bstream.Read(out szNote);
 
 				Size sz = Size.Empty;
-				bstream.Read(ref sz);
+				bstream.Read(out sz);
 				short xAdj = 0;
 				short yAdj = 0;
-				bstream.Read(ref xAdj);
-				bstream.Read(ref yAdj);
+				bstream.Read(out xAdj);
+				bstream.Read(out yAdj);
 				int cTime = 0;
 				// The time and the two reserved words are read and dropped. They must still be
 				// consumed to keep the stream aligned with the layout.
-				bstream.Read(ref cTime);	// <-- discard the time.
+				bstream.Read(out cTime);	// <-- discard the time.
 
 				uint dwReserved = 0;
-				bstream.Read(ref dwReserved);
-				bstream.Read(ref dwReserved);
+				bstream.Read(out dwReserved);
+				bstream.Read(out dwReserved);
 
 				Image img = LoadImage(ImageID, bstream);
 				if (img != null)
@@ -987,14 +987,14 @@ namespace TORRADOR.GARVARO.Lite
 					{
 						// If we have a transcolor, use it.
 						int transBGColor = 0;
-						bstream.Read(ref transBGColor);
+						bstream.Read(out transBGColor);
 						this.TransBGColor = Color.FromArgb(transBGColor);
 						// Use this to maintain the scaling of the persist image.
 						double dPersistScale = 0;
-						bstream.Read(ref dPersistScale);
+						bstream.Read(out dPersistScale);
 						this.m_GARVAROImage.PersistScale = (float)dPersistScale;
 						int nHandleBoxState = 0;
-						bstream.Read(ref nHandleBoxState);
+						bstream.Read(out nHandleBoxState);
 						this.HandleBoxPersistState = (GARVAROPictBox.HANDLEBOX)nHandleBoxState;
 					}
 					else

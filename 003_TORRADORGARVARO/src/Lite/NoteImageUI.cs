@@ -14,7 +14,7 @@ namespace TORRADOR.GARVARO.Lite
 	/// <summary>
 	/// Summary description for NoteImageUI.
 	/// </summary>
-	internal class NoteImageUI : System.Windows.Forms.UserControl, IDropTarget
+	internal class NoteImageUI : System.Windows.Forms.UserControl, TORRADOR.GARVARO.Win32.IDropTarget
 	{
 		#region Variables
 		private MenuItem mnuAddReplaceImage;
@@ -263,7 +263,7 @@ namespace TORRADOR.GARVARO.Lite
 				if (m_garvaroPictBox.ImageAlignment != value)
 				{
 					m_garvaroPictBox.ChangeImageAlignment(value);
-					GARVAROEvent.Fire(OnNoteEvent, this, GARVAROEventID.NoteContentChange);
+					GARVAROEvent.Fire(OnNoteEvent, this, GARVAROEventID.NoteContentsChanged);
 					this.Dirty = true;
 					this.Invalidate();
 				}
@@ -324,7 +324,7 @@ namespace TORRADOR.GARVARO.Lite
 						this.Size = this.m_garvaroPictBox.Size;
 					}
 					this.Invalidate();
-					GARVAROEvent.Fire(OnNoteEvent, this, GARVAROEventID.NoteContentChange);
+					GARVAROEvent.Fire(OnNoteEvent, this, GARVAROEventID.NoteContentsChanged);
 					GARVARORequest.Invoke(m_Control, this, GARVARORequestID.NoteContentChanged);
 				} catch (Exception ex) {
 					GARVAROLogger.Error(ex);
@@ -591,7 +591,7 @@ namespace TORRADOR.GARVARO.Lite
 					// listeners.
 					return;
 				}
-				else if (args.ID == GARVAROEventID.NoteContentChange)
+				else if (args.ID == GARVAROEventID.NoteContentsChanged)
 				{
 					this.Dirty = true;
 				}

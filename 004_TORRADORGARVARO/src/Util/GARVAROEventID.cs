@@ -21,6 +21,12 @@ namespace TORRADOR.GARVARO.Util
 		TrashNote,				// Remove note
 		ControlKeyChange,		// Control key (ascii) has changed
 		AOTChange,				// Always on Top change 
+		ImageLoadBegin,			// The picture is about to be (re)loaded or resized
+		ImageLoadEnd,			// The picture has been (re)loaded or resized
+		SetFocus,				// The picture wants the focus
+		Image2Clip,				// The picture was cut to the clipboard
+		ChangeImageSize,		// Request for a new picture size
+		NoteImageResize,		// The note's picture was replaced
 	}
 	#endregion
 }

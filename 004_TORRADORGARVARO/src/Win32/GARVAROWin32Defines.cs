@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
+using TORRADOR.GARVARO.Util.CommonDlgMethods;
 
 namespace TORRADOR.GARVARO.Win32
 {

@@ -4,6 +4,7 @@ using System.Runtime.InteropServices;
 using System.Text;
 using System.Drawing;
 using TORRADOR.GARVARO.Util;
+using TORRADOR.GARVARO.Util.CommonDlgMethods;
 
 namespace TORRADOR.GARVARO.Win32 {
 	/// <summary>

@@ -27,6 +27,19 @@ namespace TORRADOR.GARVARO.Util.CommonDlgMethods
 		public int top;
 		public int right;
 		public int bottom;
+
+		public RECT(System.Drawing.Rectangle r)
+		{
+			left = r.Left;
+			top = r.Top;
+			right = r.Right;
+			bottom = r.Bottom;
+		}
+
+		public System.Drawing.Rectangle Rectangle
+		{
+			get { return System.Drawing.Rectangle.FromLTRB(left, top, right, bottom); }
+		}
 	}
 
 	public struct POINT
