@@ -1199,7 +1199,7 @@ namespace ValraTo
                     //open the absolute path of 32 bit .NET application executable file because 64 bit .NET not supported
 
                     ProcessStartInfo info = new ProcessStartInfo(absolutePath);
-                    info.Arguments = this.guidFileName;
+                    info.Arguments = "\"" + this.guidFileName + "\"";
                     System.Diagnostics.Process.Start(info);
                 }
             }
