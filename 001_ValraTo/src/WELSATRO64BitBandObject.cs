@@ -341,7 +341,7 @@ namespace ValraTo
             keyv.DeleteSubKey(@"Create a Post-it® Note", false);
 
             RegistryKey keyvv = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\Internet Explorer\Extensions\");
-            keyvv.DeleteSubKeyTree(guid);
+            keyvv.DeleteSubKeyTree(guid, false);
 
             RegistryKey remembd;
             try
@@ -379,18 +379,16 @@ namespace ValraTo
                 explorerAttachedHandler(this, ea);
         }
 
-        protected override void OnGotFocus(EventArgs e)
+        protected override void OnEnter(EventArgs e)
         {
-            base.OnGotFocus(e);
+            base.OnEnter(e);
             BandObjectSite.OnFocusChangeIS(this, 1);
         }
 
-        protected override void OnLostFocus(EventArgs e)
+        protected override void OnLeave(EventArgs e)
         {
-            base.OnLostFocus(e);
-
-            if (ActiveControl == null)
-                BandObjectSite.OnFocusChangeIS(this, 0);
+            base.OnLeave(e);
+            BandObjectSite.OnFocusChangeIS(this, 0);
         }
         protected override void OnPaintBackground(PaintEventArgs e)
         {
