@@ -140,7 +140,10 @@ static class Pictures
     /// <summary>A picture with a different colour in each pixel, so turns and cuts show.</summary>
     public static Bitmap Make(int width, int height)
     {
-        Bitmap bmp = new Bitmap(width, height, PixelFormat.Format24bppRgb);
+        // With alpha: Mono keys a transparent colour out of such pictures only.
+        Bitmap bmp = new Bitmap(width, height, PixelFormat.Format32bppArgb);
+        // A resolution, as a picture from a file has; a new bitmap under Mono has none.
+        bmp.SetResolution(96, 96);
         for (int x = 0; x < width; x++)
             for (int y = 0; y < height; y++)
                 bmp.SetPixel(x, y, Color.FromArgb(x * 255 / width, y * 255 / height, 100));

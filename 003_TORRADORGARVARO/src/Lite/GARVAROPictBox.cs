@@ -1929,25 +1929,34 @@ namespace TORRADOR.GARVARO.Lite
             float fWidth = szTurned.Width * m_carryScale;
             float fHeight = szTurned.Height * m_carryScale;
 
-            // Handles on the left grow the picture when dragged left. A handle on an edge sizes
-            // one way and the other follows, keeping the picture's shape.
+            // Handles on the left grow the picture when dragged left. An edge handle sizes by its
+            // own way; a corner by the way it grows more. The picture keeps its shape.
             if (m_enRBorder == RESIZE_BORDER.RB_LEFT || m_enRBorder == RESIZE_BORDER.RB_BOTTOMLEFT)
             {
                 dx = -dx;
             }
-            float fNewWidth = fWidth + dx;
-            float fNewHeight = fHeight + dy;
+            float fRatio;
             if (m_enRBorder == RESIZE_BORDER.RB_LEFT || m_enRBorder == RESIZE_BORDER.RB_RIGHT)
             {
-                fNewHeight = fNewWidth * fHeight / fWidth;
+                fRatio = (fWidth + dx) / fWidth;
             }
             else if (m_enRBorder == RESIZE_BORDER.RB_BOTTOM)
             {
-                fNewWidth = fNewHeight * fWidth / fHeight;
+                fRatio = (fHeight + dy) / fHeight;
             }
-            Size szNew = new Size(Math.Max(MIN_IMAGEWIDTH, (int)fNewWidth), Math.Max(MIN_IMAGEHEIGHT, (int)fNewHeight));
+            else
+            {
+                fRatio = Math.Max((fWidth + dx) / fWidth, (fHeight + dy) / fHeight);
+            }
 
-            // GetScaleFactor measures against the crop, which a quarter turn shows the other way round.
+            // Shrinking stops where the picture would be narrower or lower than the smallest size
+            // permitted; a picture already smaller keeps its size.
+            float fMinRatio = Math.Min(1.0f, Math.Max(MIN_IMAGEWIDTH / fWidth, MIN_IMAGEHEIGHT / fHeight));
+            fRatio = Math.Max(fRatio, fMinRatio);
+
+            // GetScaleFactor keeps the picture within the maximum size. It measures against the
+            // crop, which a quarter turn shows the other way round.
+            Size szNew = new Size((int)Math.Round(fWidth * fRatio), (int)Math.Round(fHeight * fRatio));
             if (szTurned.Width != m_imageTransforms.Crop.Width)
             {
                 szNew = new Size(szNew.Height, szNew.Width);
