@@ -1973,14 +1973,8 @@ namespace TORRADOR.GARVARO.Lite
             // The picture as shown when the drag started, with the grabbed sides moved by the
             // pointer; it keeps at least one pixel each way.
             Matrix mTransform = GetTransform();
-            Point[] points = new Point[] {
-                                    new Point(m_ImageTrStart.Crop.Left, m_ImageTrStart.Crop.Top),
-                                    new Point(m_ImageTrStart.Crop.Right, m_ImageTrStart.Crop.Bottom)
-                                 };
-            mTransform.TransformPoints(points);
-            Rectangle rShown = Rectangle.FromLTRB(
-                Math.Min(points[0].X, points[1].X), Math.Min(points[0].Y, points[1].Y),
-                Math.Max(points[0].X, points[1].X), Math.Max(points[0].Y, points[1].Y));
+            Rectangle rShown = Span(mTransform, new Point[] { m_ImageTrStart.Crop.Location,
+                new Point(m_ImageTrStart.Crop.Right, m_ImageTrStart.Crop.Bottom) });
             int iLeft = rShown.Left, iTop = rShown.Top, iRight = rShown.Right, iBottom = rShown.Bottom;
             switch (m_enRBorder)
             {
@@ -2011,11 +2005,7 @@ namespace TORRADOR.GARVARO.Lite
 
             // Back into the picture's own pixels, where the crop may grow again up to the picture.
             mTransform.Invert();
-            points = new Point[] { new Point(iLeft, iTop), new Point(iRight, iBottom) };
-            mTransform.TransformPoints(points);
-            Rectangle rCrop = Rectangle.FromLTRB(
-                Math.Min(points[0].X, points[1].X), Math.Min(points[0].Y, points[1].Y),
-                Math.Max(points[0].X, points[1].X), Math.Max(points[0].Y, points[1].Y));
+            Rectangle rCrop = Span(mTransform, new Point[] { new Point(iLeft, iTop), new Point(iRight, iBottom) });
             rCrop.Intersect(new Rectangle(0, 0, Image.Width, Image.Height));
             if (rCrop.Width > 0 && rCrop.Height > 0)
             {
@@ -2193,6 +2183,17 @@ namespace TORRADOR.GARVARO.Lite
             }
             else
                 return new Size(0,0);
+        }
+
+        /// <summary>
+        /// The rectangle between two opposite corners once the transform has moved them.
+        /// </summary>
+        private static Rectangle Span(Matrix mTransform, Point[] corners)
+        {
+            mTransform.TransformPoints(corners);
+            return Rectangle.FromLTRB(
+                Math.Min(corners[0].X, corners[1].X), Math.Min(corners[0].Y, corners[1].Y),
+                Math.Max(corners[0].X, corners[1].X), Math.Max(corners[0].Y, corners[1].Y));
         }
 
         //---------------------------------------------------------
