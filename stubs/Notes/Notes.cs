@@ -17,7 +17,7 @@ namespace NotesStandIn
         {
             if (args.Length != 1 || !File.Exists(args[0]))
             {
-                Console.Error.WriteLine("usage: PDNotes note.xml");
+                Console.Error.WriteLine("usage: notes note.xml");
                 return 2;
             }
             XmlDocument note = new XmlDocument();
