@@ -318,6 +318,37 @@ public class PictBoxTests
     }
 
     [Fact]
+    public void OwnerDrawnRotateItemsMeasureAndDrawTheirText()
+    {
+        using (PictHost host = new PictHost())
+        {
+            MenuItem rotate = null;
+            foreach (MenuItem item in host.Load(Pictures.Make(60, 40)).GetNoteMenuItems()[0].MenuItems)
+                if (item.Text == "Rotate")
+                    rotate = item;
+            MenuItem clockwise = rotate.MenuItems[0];
+            Assert.True(clockwise.OwnerDraw);
+
+            Bitmap drawn = new Bitmap(200, 40);
+            using (Graphics g = Graphics.FromImage(drawn))
+            {
+                MeasureItemEventArgs measure = new MeasureItemEventArgs(g, 0);
+                typeof(MenuItem).GetMethod("OnMeasureItem", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(clockwise, new object[] { measure });
+                Assert.True(measure.ItemWidth > SystemInformation.MenuCheckSize.Width && measure.ItemHeight > 0);
+                g.Clear(Color.White);
+                DrawItemEventArgs draw = new DrawItemEventArgs(g, SystemInformation.MenuFont, new Rectangle(0, 0, measure.ItemWidth, measure.ItemHeight), 0, DrawItemState.None, Color.Black, Color.White);
+                typeof(MenuItem).GetMethod("OnDrawItem", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(clockwise, new object[] { draw });
+            }
+            int inked = 0;
+            for (int x = 0; x < drawn.Width; x++)
+                for (int y = 0; y < drawn.Height; y++)
+                    if (drawn.GetPixel(x, y).ToArgb() != Color.White.ToArgb())
+                        inked++;
+            Assert.True(inked > 20);
+        }
+    }
+
+    [Fact]
     public void PrintDrawsThePictureInsideTheMarginsAtTheFittingScale()
     {
         using (PictHost host = new PictHost())

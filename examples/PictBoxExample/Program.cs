@@ -27,7 +27,9 @@ namespace PictBoxExample
             image.Image = Image.FromFile(path);
             m_box.LoadImage(image, true);
 
+            // The box's own "Picture Tools" menu comes first; the entries after it call the box directly.
             m_box.ContextMenu = new ContextMenu(new MenuItem[] {
+                m_box.GetNoteMenuItems()[0],
                 new MenuItem("Resize", (s, e) => m_box.Scale_Selected()),
                 new MenuItem("Crop", (s, e) => m_box.Crop_Selected()),
                 new MenuItem("Handles off", (s, e) => m_box.TurnOffHandles()),
