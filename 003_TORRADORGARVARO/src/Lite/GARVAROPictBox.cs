@@ -856,14 +856,7 @@ namespace TORRADOR.GARVARO.Lite
                                             m_rPictureSize.Width + 2, 
                                             m_rPictureSize.Height + 2);
                 g.DrawRectangle(pen, DrawingRect);
-                GARVAROUtil.CRectTracker.TRACKERMODE recTrackerMode = 
-                    bCropping 
-                    ? GARVAROUtil.CRectTracker.TRACKERMODE.CROPPING : 
-                      GARVAROUtil.CRectTracker.TRACKERMODE.SIZING;
-                GARVAROUtil.CRectTracker recTracker = 
-                    new GARVAROUtil.CRectTracker(recTrackerMode);
-                recTracker.ImageAlignment = m_imageTransforms.ImageAlignment;
-                recTracker.DrawSelectionTrackers(DrawingRect, g);
+                GetTracker().DrawSelectionTrackers(DrawingRect, g);
             }
         }
 
@@ -1754,7 +1747,6 @@ namespace TORRADOR.GARVARO.Lite
             Push(m_imageTransforms);
             m_ImageTrStart = m_imageTransforms;
             m_ptStart = cursorLoc;
-            m_ptStartLoc = m_rPictureLoc;
             m_carryScale = m_GARVAROImage.PersistScale;
             m_bDragging = true;
             whoGetsCapture.Capture = true;
@@ -1811,9 +1803,7 @@ namespace TORRADOR.GARVARO.Lite
             m_bDragging = false;
             whoLosesCapture.Capture = false;
 
-            m_rPictureSize = GetTransformedSize(TRANSFORM.INCLUDE_SCALE);
-            AdjustSize(m_HandleBoxCurrentState == HANDLEBOX.CROPPING);
-            AlignImage();
+            // Each move has already sized and placed the picture.
             GARVAROEvent.Fire(d, this, GARVAROEventID.ImageResizeStop);
             Dirty = true;
             Invalidate();
@@ -2657,13 +2647,7 @@ namespace TORRADOR.GARVARO.Lite
                     m_imageTransforms.ToolTip = clipImage.ToolTip;
                     m_imageTransforms.URL = clipImage.URL;
                     m_GARVAROImage.PersistScale = clipImage.PersistScale;
-                    m_rPictureSize = GetTransformedSize(TRANSFORM.INCLUDE_SCALE);
-                    SetToolTip(m_imageTransforms.ToolTip);
-                    AlignImage();
-
-                    GARVAROEvent.Fire(d, this, GARVAROEventID.ImageLoadBegin);
-                    AdjustSize(false);
-                    GARVAROEvent.Fire(d, this, GARVAROEventID.ImageLoadEnd);
+                    ShowTransforms();
                 }
 
                 GARVAROEvent.Fire(d, this, GARVAROEventID.ImageChanged);
@@ -2769,6 +2753,12 @@ namespace TORRADOR.GARVARO.Lite
             // geometry.
             m_imageTransforms = (IMAGE_TRANSFORMS)m_opsStack.Pop();
             m_GARVAROImage.PersistScale = m_imageTransforms.PersistScale;
+            ShowTransforms();
+        }
+
+        //---------------------------------------------------------
+        private void ShowTransforms()
+        {
             // Size and alignment are recomputed from the restored transforms before the parent is
             // asked to resize.
             m_rPictureSize = GetTransformedSize(TRANSFORM.INCLUDE_SCALE);
