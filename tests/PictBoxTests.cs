@@ -251,6 +251,7 @@ public class PictBoxTests
         using (PictHost second = new PictHost())
         {
             Bitmap picture = Pictures.Make(60, 40);
+            Bitmap turned = Turn(picture, RotateFlipType.Rotate90FlipNone);
             GARVAROPictBox box = first.Load(picture);
             box.RotateNinetyCW();
             box.ChangeImageAlignment(GARVAROPictBox.PicAlignOptions.Right);
@@ -258,7 +259,7 @@ public class PictBoxTests
             box.Copy();
 
             second.Box.Paste();
-            Pictures.AssertSame(Turn(picture, RotateFlipType.Rotate90FlipNone), second.Box.SaveImage);
+            Pictures.AssertSame(turned, second.Box.SaveImage);
             Assert.Equal(GARVAROPictBox.PicAlignOptions.Right, second.Box.ImageAlignment);
             Assert.Equal("Owl", second.Box.ToolTip);
             Assert.Equal(box.Transform(GARVAROPictBox.TRANSFORM.INCLUDE_SCALE).Size, second.Box.Transform(GARVAROPictBox.TRANSFORM.INCLUDE_SCALE).Size);
@@ -268,6 +269,13 @@ public class PictBoxTests
 
             box.Cut();
             Assert.False(box.HasImage);
+            // The cut disposes the box's picture; what was cut comes back, turned, in the same
+            // box and in another one.
+            box.Paste();
+            Pictures.AssertSame(turned, box.SaveImage);
+            second.Box.Paste();
+            Pictures.AssertSame(turned, second.Box.SaveImage);
+            Assert.Equal("Owl", second.Box.ToolTip);
 
             Bitmap other = Pictures.Make(30, 20);
             string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".png");

@@ -2490,8 +2490,9 @@ namespace TORRADOR.GARVARO.Lite
                 DataFormats.Format clipFormat = 
                     DataFormats.GetFormat("GARVAROClipboardImage");
 
+                // The clipboard keeps a copy of its own, as ClearImage disposes the box's picture.
                 GARVAROClipboardImage dragImage = 
-                    new GARVAROClipboardImage(m_GARVAROImage.Image,
+                    new GARVAROClipboardImage((Image)m_GARVAROImage.Image.Clone(),
                     m_imageTransforms.Scale.Elements,
                     m_imageTransforms.Rotation.Elements,
                     m_imageTransforms.ImageAlignment,
@@ -2592,19 +2593,9 @@ namespace TORRADOR.GARVARO.Lite
                     iData.GetData(DataFormats.GetFormat("GARVAROClipboardImage").Name) as GARVAROClipboardImage;
                 if (clipImage != null)
                 {
-                    try
-                    {
-                        // The box keeps a picture of its own: the clipboard may hand back the
-                        // very picture another box shows.
-                        img = (Image)clipImage.Image.Clone();
-                    }
-                    catch (Exception e)
-                    {
-                        // A picture cut and released in this process is gone; the plain
-                        // picture is taken instead.
-                        GARVAROLogger.Error("GARVAROPictBox:Drop", e);
-                        clipImage = null;
-                    }
+                    // The box keeps a picture of its own: the clipboard may hand back the
+                    // very picture another box shows.
+                    img = (Image)clipImage.Image.Clone();
                 }
                 if (img == null && iData.GetDataPresent(DataFormats.Bitmap))
                 {
