@@ -63,9 +63,10 @@ public class BinaryStreamTests
         MemoryStream copy = new MemoryStream();
         Assert.True(reader.Read(copy, 3, false));
         Assert.Equal(new byte[] { 9, 8, 7 }, copy.ToArray());
-        byte[] tail = new byte[2];
-        Assert.Equal(2, reader.Read(tail, 0, 2));
-        Assert.Equal(new byte[] { 5, 6 }, tail);
+        // Asked for more than is left, the read gives what is left.
+        byte[] tail = new byte[4];
+        Assert.Equal(2, reader.Read(tail, 0, 4));
+        Assert.Equal(new byte[] { 5, 6, 0, 0 }, tail);
         Assert.Equal(length, reader.Position);
 
         // Past the end nothing more is read.
@@ -176,6 +177,55 @@ public class PreferencesTests
         Assert.Equal(name, LitePrefsReg.SystemName);
         Registry.CurrentUser.DeleteSubKeyTree(Root.TrimEnd('\\'), false);
         Assert.NotEqual(name, LitePrefsReg.SystemName);
+    }
+
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    private static void Share(RegistryKey key)
+    {
+        new UtilReg(key);
+    }
+
+    [Fact]
+    public void RegistryObjectCreatesUnderItsOwnKeyAndFailsWithoutOne()
+    {
+        const string tests = @"Software\TORRADOR Tests";
+        Registry.CurrentUser.DeleteSubKeyTree(tests, false);
+        UtilReg reg = new UtilReg();
+        Assert.True(reg.Create(UtilReg.HKCU, tests));
+        // A subkey made under the object's own key, as the class's own test routine does.
+        Assert.True(reg.Create(reg, "Reg"));
+        Assert.True(reg.SetValue("Made", 1));
+        reg.Close();
+
+        // The key-name setter writes an unsigned value as a DWORD, read back whole.
+        UtilReg parent = new UtilReg();
+        Assert.True(parent.Open(tests, true));
+        Assert.True(parent.SetValue("Reg", "Big", 4000000000u));
+        uint u;
+        Assert.True(parent.GetValue("Big", out u));
+        Assert.Equal(4000000000u, u);
+        parent.Close();
+
+        // A missing subkey: nothing is written, and the key-less object reads and deletes nothing.
+        UtilReg missing = new UtilReg();
+        Assert.True(missing.Open(tests, true));
+        Assert.False(missing.SetValue("Gone", "Name", "Owl"));
+        int n;
+        string s;
+        Assert.False(missing.GetValue("Made", out n));
+        Assert.False(missing.GetValue("Made", out s));
+        Assert.False(missing.DeleteValue("Made"));
+        Assert.False(missing.DeleteSubKey("Reg"));
+
+        // A key handed to an object stays the caller's when that object is collected.
+        using (RegistryKey key = Registry.CurrentUser.OpenSubKey(tests, true))
+        {
+            Share(key);
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            key.SetValue("Still", 1);
+        }
+        Registry.CurrentUser.DeleteSubKeyTree(tests, false);
     }
 }
 

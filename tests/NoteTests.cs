@@ -3,6 +3,7 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Windows.Forms;
 using System.Xml;
 using BrowserStandIn;
 using TORRADOR.GARVARO.Util;
@@ -117,6 +118,29 @@ public class NoteTests
     }
 
     /// <summary>
+    /// With nothing selected the clipboard keeps what it holds: here HTML whose source address is
+    /// not followed by a doctype line, as some browsers copy it.
+    /// </summary>
+    [Fact]
+    public void ContextMenuTakesThePictureOfHtmlWithoutDoctype()
+    {
+        using (LocalHttp http = new LocalHttp())
+        using (BrowserForm form = Browser.Open(BirdsPage(null), "http://127.0.0.1/birds.html", true))
+        {
+            DataObject data = new DataObject();
+            data.SetData("HTML Format", "Version:0.9\r\nSourceURL:" + http.Url + "birds/index.html\r\n<html><body>\r\n"
+                + "<!--StartFragment--><img src=\"pics/owl.png\"><!--EndFragment-->\r\n</body></html>");
+            Clipboard.SetDataObject(data, true);
+            var before = Browser.Notes();
+            form.OnNoteMenuItem(null, EventArgs.Empty);
+            XmlDocument note = new XmlDocument();
+            note.Load(Browser.NewNote(before));
+            Pictures.AssertSame(http.Picture, Logo(note));
+            Assert.Equal(new[] { "/birds/pics/owl.png" }, http.Requests.ToArray());
+        }
+    }
+
+    /// <summary>
     /// The picture's address: an absolute one is cut after its extension, a relative one is
     /// taken from the page's folder in the clipboard's source address.
     /// </summary>
@@ -142,8 +166,8 @@ public class NoteTests
         using (BrowserForm form = Browser.Open(BirdsPage(null), "http://127.0.0.1/birds.html"))
         {
             ValraTo.WELSATRO64BitBandObject band = (ValraTo.WELSATRO64BitBandObject)form.Bands.Single();
-            Assert.Equal("<p>a<img src=\"b.png\"></p>",
-                band.RemoveScriptTags("<P>A<script>var s = '<img src=\"x.png\">';</script><IMG src=\"b.png\"></P>"));
+            Assert.Equal("<P>A<IMG src=\"Owl.png\"></P>",
+                band.RemoveScriptTags("<P>A<SCRIPT>var s = '<img src=\"x.png\">';</SCRIPT><IMG src=\"Owl.png\"></P>"));
             Assert.Equal("<P>No Script</P>", band.RemoveScriptTags("<P>No Script</P>"));
         }
     }

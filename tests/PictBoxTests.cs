@@ -188,6 +188,36 @@ public class PictBoxTests
         }
     }
 
+    [Fact]
+    public void LargePictureLoadsFittedToTheMaximumWidthWithOrWithoutAnAnswerFromTheChain()
+    {
+        // At 72 dpi the picture is shown larger than its pixels before it is fitted.
+        Bitmap picture = Pictures.Make(1000, 900);
+        picture.SetResolution(72, 72);
+        using (PictHost host = new PictHost())
+        using (Form bare = new Form())
+        {
+            DragBox unchained = new DragBox(null);
+            bare.Controls.Add(unchained);
+            bare.Show();
+            int sixInches;
+            using (Graphics g = host.CreateGraphics())
+                sixInches = (int)Math.Round(6 * g.DpiX);
+            foreach (DragBox box in new[] { host.Box, unchained })
+            {
+                GARVAROImage image = new GARVAROImage();
+                image.Image = picture;
+                // The same picture again is kept, not disposed.
+                image.Image = picture;
+                box.LoadImage(image, true);
+                Size shown = box.Transform(GARVAROPictBox.TRANSFORM.INCLUDE_SCALE).Size;
+                int max = (box == unchained ? sixInches : Math.Min(600, sixInches)) - 12;
+                Assert.Equal(max, shown.Width);
+                Assert.InRange(shown.Height, max * 9 / 10 - 1, max * 9 / 10 + 1);
+            }
+        }
+    }
+
     private static Bitmap Drawn(GARVAROPictBox box)
     {
         Bitmap bmp = new Bitmap(box.Width, box.Height);

@@ -840,6 +840,10 @@ namespace ValraTo
             {
 
             }
+            finally
+            {
+                TORRADOR.GARVARO.Util.Safe.Dispose(imgStream);
+            }
             return 0;
         }
 
@@ -900,6 +904,7 @@ namespace ValraTo
         private Image GetClipBoardFirstImage(string htmlURL)
         {
             Image imgAns = null;
+            selectedImagePath = string.Empty;
             string txtHTML = (string)Clipboard.GetData("HTML Format");
             if (string.IsNullOrEmpty(txtHTML))//Image Format
             {
@@ -914,10 +919,13 @@ namespace ValraTo
                 catch
                 {
                 }
+                return null;
             }
             string txtURL = string.Empty;
 
-            string firstBaseUrl = txtHTML.Substring(txtHTML.IndexOf(@"SourceURL:") + 10, txtHTML.IndexOf(@"<!DOCTYPE") - txtHTML.IndexOf(@"SourceURL:") - 10);
+            // The source address is the rest of its header line; without one, the page's own.
+            int iSourceURL = txtHTML.IndexOf(@"SourceURL:");
+            string firstBaseUrl = iSourceURL < 0 ? htmlURL : txtHTML.Substring(iSourceURL + 10).Split('\r', '\n')[0];
             txtURL = firstBaseUrl;
 
             string HTMLFragment = txtHTML.Remove(0, txtHTML.IndexOf("<!--StartFragment-->"));
@@ -1136,13 +1144,13 @@ namespace ValraTo
             string strHtml = htmlContent.ToLower();
             if (strHtml.Contains(@"<script"))
             {
-                var strScriptTags = strHtml.Split(new[] { @"<scr" }, StringSplitOptions.None);
+                var strScriptTags = System.Text.RegularExpressions.Regex.Split(htmlContent, @"<scr", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
                 strHtml = string.Empty;
                 for (int i = 0; i < strScriptTags.Length; i++)
                 {
                     if (strScriptTags[i].StartsWith("ipt", StringComparison.OrdinalIgnoreCase))
                     {
-                        strScriptTags[i] = strScriptTags[i].Remove(0, strScriptTags[i].IndexOf(@"</script>") + 9);
+                        strScriptTags[i] = strScriptTags[i].Remove(0, strScriptTags[i].IndexOf(@"</script>", StringComparison.OrdinalIgnoreCase) + 9);
                     }
 
                     strHtml += strScriptTags[i];

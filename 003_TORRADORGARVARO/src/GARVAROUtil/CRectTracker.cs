@@ -94,9 +94,8 @@ namespace TORRADOR.GARVARO.GARVAROUtil
 			m_TopLeftHotSpot = new System.Drawing.Rectangle(m_TopLeft.X - GRABWIDTH, m_TopLeft.Y - GRABWIDTH, m_TopLeft.Width + HOTSPOTWIDTH, m_TopLeft.Height + HOTSPOTWIDTH);
 			
 			// Create the rectangles for TOP CENTER handlers
-			pt = new System.Drawing.Point(rc.X + rc.Width / 2 - 2, rc.Y - GRABWIDTH);
-			// The midpoint minus 2 does not centre a 10-wide handle; it sits 3 pixels right of
-			// centre.
+			pt = new System.Drawing.Point(rc.X + rc.Width / 2 - GRABWIDTH, rc.Y - GRABWIDTH);
+			// The midpoint minus half the handle centres the 10-wide handle on the edge.
 			m_TopCenter = new System.Drawing.Rectangle(pt, size);
 			m_TopCenterHotSpot = new System.Drawing.Rectangle(m_TopCenter.X - GRABWIDTH, m_TopCenter.Y - GRABWIDTH, m_TopCenter.Width + HOTSPOTWIDTH, m_TopCenter.Height + HOTSPOTWIDTH);
 			
@@ -108,12 +107,12 @@ namespace TORRADOR.GARVARO.GARVAROUtil
 			m_TopRightHotSpot = new System.Drawing.Rectangle(m_TopRight.X - GRABWIDTH, m_TopRight.Y - GRABWIDTH, m_TopRight.Width + HOTSPOTWIDTH, m_TopRight.Height + HOTSPOTWIDTH);
 			
 			// Create the rectangles for CENTER LEFT handlers
-			pt = new System.Drawing.Point(rc.X - GRABWIDTH, rc.Y + rc.Height / 2 - 2);
+			pt = new System.Drawing.Point(rc.X - GRABWIDTH, rc.Y + rc.Height / 2 - GRABWIDTH);
 			m_CenterLeft = new System.Drawing.Rectangle(pt, size);
 			m_CenterLeftHotSpot = new System.Drawing.Rectangle(m_CenterLeft.X - GRABWIDTH, m_CenterLeft.Y - GRABWIDTH, m_CenterLeft.Width + HOTSPOTWIDTH, m_CenterLeft.Height + HOTSPOTWIDTH);
 			
 			// Create the rectangles for CENTER RIGHT handlers
-			pt = new System.Drawing.Point(rc.X + rc.Width - GRABWIDTH, rc.Y + rc.Height / 2 - 2);
+			pt = new System.Drawing.Point(rc.X + rc.Width - GRABWIDTH, rc.Y + rc.Height / 2 - GRABWIDTH);
 			m_CenterRight = new System.Drawing.Rectangle(pt, size);
 			m_CenterRightHotSpot = new System.Drawing.Rectangle(m_CenterRight.X - GRABWIDTH, m_CenterRight.Y - GRABWIDTH, m_CenterRight.Width + HOTSPOTWIDTH, m_CenterRight.Height + HOTSPOTWIDTH);
 			
@@ -123,7 +122,7 @@ namespace TORRADOR.GARVARO.GARVAROUtil
 			m_BottomLeftHotSpot = new System.Drawing.Rectangle(m_BottomLeft.X - GRABWIDTH, m_BottomLeft.Y - GRABWIDTH, m_BottomLeft.Width + HOTSPOTWIDTH, m_BottomLeft.Height + HOTSPOTWIDTH);
 			
 			// Create the rectangles for BOTTOM CENTER handlers
-			pt = new System.Drawing.Point(rc.X + rc.Width / 2 - 2, rc.Y + rc.Height - GRABWIDTH);
+			pt = new System.Drawing.Point(rc.X + rc.Width / 2 - GRABWIDTH, rc.Y + rc.Height - GRABWIDTH);
 			m_BottomCenter = new System.Drawing.Rectangle(pt, size);
 			m_BottomCenterHotSpot = new System.Drawing.Rectangle(m_BottomCenter.X - GRABWIDTH, m_BottomCenter.Y - GRABWIDTH, m_BottomCenter.Width + HOTSPOTWIDTH, m_BottomCenter.Height + HOTSPOTWIDTH);
 			

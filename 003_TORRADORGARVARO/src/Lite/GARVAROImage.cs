@@ -20,9 +20,9 @@ namespace TORRADOR.GARVARO.Lite {
 				return m_theImage;
 			}
 			set{
-				// The outgoing image is disposed on every assignment, including assigning the same
-				// instance again.
-				Safe.Dispose(m_theImage);
+				// The outgoing image is disposed, unless the same instance is assigned again.
+				if (!ReferenceEquals(m_theImage, value))
+					Safe.Dispose(m_theImage);
 				m_theImage=value;
 				if (m_theImage!=null)
 				{

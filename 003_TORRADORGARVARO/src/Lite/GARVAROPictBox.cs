@@ -561,9 +561,9 @@ namespace TORRADOR.GARVARO.Lite
                 float fMaxCalc = m_maxInchesWidth * g.DpiX;
 
                 // The maximum is the smaller of the size the request chain reports and 6 inches at
-                // the screen DPI. Example: at 96 dpi that is at most 576 px. If the request fails,
-                // the result is 0.
-                iResult = Math.Min(((Size)GARVARORequest.Invoke(m_reqChain, this, GARVARORequestID.GetMaxSize)).Width, (int)Math.Round(fMaxCalc));
+                // the screen DPI. Example: at 96 dpi that is at most 576 px. If the chain gives no
+                // answer, only the 6 inches limit it, as in GetMaxSize.
+                iResult = Math.Min(((Size)(GARVARORequest.Invoke(m_reqChain, this, GARVARORequestID.GetMaxSize) ?? new Size(Int32.MaxValue, Int32.MaxValue))).Width, (int)Math.Round(fMaxCalc));
             }
             catch(Exception e)
             {
@@ -588,7 +588,7 @@ namespace TORRADOR.GARVARO.Lite
                 // Same rule as MaxWidth, using the vertical DPI and the maximum height.
                 float fMaxCalc = m_maxInchesHeight * g.DpiY;
 
-                iResult = Math.Min(((Size)GARVARORequest.Invoke(m_reqChain, this, GARVARORequestID.GetMaxSize)).Height, (int)Math.Round(fMaxCalc));
+                iResult = Math.Min(((Size)(GARVARORequest.Invoke(m_reqChain, this, GARVARORequestID.GetMaxSize) ?? new Size(Int32.MaxValue, Int32.MaxValue))).Height, (int)Math.Round(fMaxCalc));
             }
             catch(Exception e)
             {
@@ -754,7 +754,7 @@ namespace TORRADOR.GARVARO.Lite
                 {
                     m_GARVAROImage.PersistScale *= (float)(iMaxWidth - HORIZONTAL_MARGIN) / 
                                                width;
-                    height *= m_GARVAROImage.PersistScale;
+                    height *= (float)(iMaxWidth - HORIZONTAL_MARGIN) / width;
                 }
 
                 // Apply the height limit as well, and keep whichever of the two scales is smaller.
@@ -826,7 +826,7 @@ namespace TORRADOR.GARVARO.Lite
                 {
                     m_GARVAROImage.PersistScale *= (float)(maxWidth - HORIZONTAL_MARGIN) / 
                                                width;
-                    height *= m_GARVAROImage.PersistScale;
+                    height *= (float)(maxWidth - HORIZONTAL_MARGIN) / width;
                 }
 
                 if (height > maxHeight - VERTICAL_MARGIN)
@@ -1212,7 +1212,7 @@ namespace TORRADOR.GARVARO.Lite
 
                     // Work on a clone so that MakeTransparent never changes the stored image that
                     // is saved, copied and printed.
-                    Bitmap bmpChk = (Image as Bitmap).Clone() as Bitmap; 
+                    Bitmap bmpChk = (Image as Bitmap)?.Clone() as Bitmap; 
 
                     if (bmpChk != null)
                     {
@@ -1242,6 +1242,7 @@ namespace TORRADOR.GARVARO.Lite
                                 g.DrawImage(bmpTmp, damRec, srcRec, GraphicsUnit.Pixel);
                             }
                         }
+                        Safe.Dispose(bmpChk);
  
                         // Returning here skips the fallback path below. That path runs only when
                         // the image is not a Bitmap, so the clone above gives null.

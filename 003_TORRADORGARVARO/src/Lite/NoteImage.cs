@@ -143,9 +143,9 @@ namespace TORRADOR.GARVARO.Lite
 						try
 						{
 							// The temp stream is rewound before decoding because Image.FromStream
-							// reads from the current position.
+							// reads from the current position. It is not closed, because the Image
+							// needs its stream for the Image's whole lifetime.
 							TempFileStream stmT = new TempFileStream();
-							using (stmT)
 							{
 								stmT.Write(szHdr, 0, szHdr.Length);
 								byte[] szData = new byte[256];
@@ -260,6 +260,7 @@ namespace TORRADOR.GARVARO.Lite
 								// remaining dwLength - 36 bytes are copied after the header. For
 								// example, a length of 1100 copies 1064 bytes.
 								bstream.Read(stmT, dwLength - 36, false);
+								stmT.Seek(0, System.IO.SeekOrigin.Begin);
 								img = Image.FromStream(stmT);
 							}
 							catch (Exception e) // error loading the DIB.
@@ -830,7 +831,7 @@ namespace TORRADOR.GARVARO.Lite
 				
 				string szBOB = null;
 				XMLUtil.GetChildElement(stooge, "bobdata", ref szBOB);
-				byte[] szBytes = System.Text.Encoding.ASCII.GetBytes(szBOB);
+				byte[] szBytes = szBOB == null ? null : System.Text.Encoding.ASCII.GetBytes(szBOB);
 				byte[] szBuf = null;
 				uint dwSize = 0;
 				// The decoded buffer may be longer than the image; the stored length limits what
@@ -842,7 +843,7 @@ namespace TORRADOR.GARVARO.Lite
 				this.m_GARVAROImage.Image = LoadImage(ImageID, szBuf, length);
                 
 				// XML stores no background color, so it is derived from the transparency mode.
-				// UPPERLEFT samples pixel (0,0) and requires the decoded image to be a Bitmap.
+				// UPPERLEFT samples pixel (0,0) of a decoded Bitmap; otherwise there is no colour.
 				switch(Transparency)
 				{
 					case GARVAROPictBox.PicTransparencyOptions.MIN:
@@ -852,7 +853,7 @@ namespace TORRADOR.GARVARO.Lite
 						TransBGColor = Color.White;
 						break;
 					case GARVAROPictBox.PicTransparencyOptions.UPPERLEFT:
-						TransBGColor = ((Bitmap)this.m_GARVAROImage.Image).GetPixel(0,0);
+						TransBGColor = (this.m_GARVAROImage.Image as Bitmap)?.GetPixel(0,0) ?? Color.Empty;
 						break;
 				}
 			}
@@ -978,11 +979,11 @@ namespace TORRADOR.GARVARO.Lite
 				bstream.Read(out dwReserved);
 
 				Image img = LoadImage(ImageID, bstream);
-				if (img != null)
+				if (img != null || ap > 0)
 				{
 					// These fields come after the image bytes, so they can only be read once
-					// LoadImage has consumed the picture. If the image fails to decode they are
-					// left unread.
+					// LoadImage has consumed the picture. They are read even if the image fails
+					// to decode, so the stream stays aligned.
 					if (ap > 0)
 					{
 						// If we have a transcolor, use it.
@@ -1009,15 +1010,18 @@ namespace TORRADOR.GARVARO.Lite
 								TransBGColor = Color.White;
 								break;
 							case GARVAROPictBox.PicTransparencyOptions.UPPERLEFT:
-								TransBGColor = ((Bitmap)img).GetPixel(0,0);
+								TransBGColor = (img as Bitmap)?.GetPixel(0,0) ?? Color.Empty;
 								break;
 						}
 						this.m_GARVAROImage.PersistScale = 1.0f;	// compatibility with v4.0
 						this.HandleBoxPersistState = GARVAROPictBox.HANDLEBOX.OFF;
 					}
-					this.m_GARVAROImage.Image = img;
-					// load the image into the image box, as well.
-					m_garvaroPictBox.LoadImage(this.m_GARVAROImage, false);
+					if (img != null)
+					{
+						this.m_GARVAROImage.Image = img;
+						// load the image into the image box, as well.
+						m_garvaroPictBox.LoadImage(this.m_GARVAROImage, false);
+					}
 				}
 			}
 			// Returns true even when no picture was stored or decoding failed.

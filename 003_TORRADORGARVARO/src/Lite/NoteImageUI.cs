@@ -92,6 +92,7 @@ namespace TORRADOR.GARVARO.Lite
 				}
 			}
 			GARVARORequest.Invoke(m_Control, this, new GARVARORequestArgs(GARVARORequestID.AttachModalDialog, false));
+			fd.Dispose();
 		}
 		#endregion
 

@@ -851,6 +851,7 @@ namespace TORRADOR.GARVARO.Lite
 			catch (Exception)
 			{
 			}
+			reg.Close();
 			return bOk;
 		}
 		public static bool GetPref(string sSection, string sValueName, out byte[] pData, int cBytes)
@@ -867,6 +868,7 @@ namespace TORRADOR.GARVARO.Lite
 			catch (Exception)
 			{
 			}
+			reg.Close();
 			return bOk;
 		}
 		public static bool SetPref (string sSection, string sValueName, string sValue)
@@ -985,6 +987,7 @@ namespace TORRADOR.GARVARO.Lite
 			catch (Exception )
 			{
 			}
+			reg.Close();
 			return bOk;
 		}
 		public static bool GetPref(string sSection, string sValueName, out Rectangle pData)
@@ -1016,6 +1019,7 @@ namespace TORRADOR.GARVARO.Lite
 			catch (Exception )
 			{
 			}
+			reg.Close();
 			return bOk;
 		}
 

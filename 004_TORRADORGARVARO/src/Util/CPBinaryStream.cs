@@ -207,10 +207,8 @@ namespace TORRADOR.GARVARO.Util
 				int i;
                 // A bool takes four bytes on the stream, as written by Write(bool). Any nonzero
                 // int reads back as true.
-                Read(out i);
+                bRet = Read(out i);
 				b = (i == 0) ? false : true;
-
-				bRet = true;
 			}
 			catch (Exception e)
 			{
@@ -539,9 +537,9 @@ namespace TORRADOR.GARVARO.Util
                 }
                 else
                 {
-                    // A short read gives the default DateTime, and the method still reports
-                    // success.
+                    // A short read gives the default DateTime, and the method reports failure.
                     dt = new DateTime();
+                    return false;
                 }
 				
 				bRet = true;
@@ -731,9 +729,8 @@ namespace TORRADOR.GARVARO.Util
 		public bool Read(out Guid theGuid)
 		{
 			// The GUID is read through ole32 ReadClassStm, the counterpart of WriteClassStm in
-			// Write(Guid).
-			ReadClassStm(m_theStream, out theGuid);
-			return true;
+			// Write(Guid); it fails unless ReadClassStm returns S_OK.
+			return ReadClassStm(m_theStream, out theGuid) == 0;
 		}
 
 		/// <summary>
@@ -1297,6 +1294,9 @@ namespace TORRADOR.GARVARO.Util
 			int bRet = 0;
 			try
 			{
+				// No more is asked for than the stream holds, so a read at its end is only short.
+				if (count > BytesRemaining())
+					count = (int)BytesRemaining();
 				// Read the stream in small pieces to deal with COM issue
 				do
 				{

@@ -181,7 +181,7 @@ namespace TORRADOR.GARVARO.Util
 			}
 
 			// now try left...
-			if (rParent.Left >= (rDialog.Width + DevConvert.PtsToPixelsX(20)))
+			if ((rParent.Left - rDesktop.Left) >= (rDialog.Width + DevConvert.PtsToPixelsX(20)))
 			{
 				pt.X = rParent.Left - rDialog.Width - DevConvert.PtsToPixelsX(10);
 				pt.Y = rParent.Top + DevConvert.PtsToPixelsY(10);
@@ -189,7 +189,7 @@ namespace TORRADOR.GARVARO.Util
 			}
 
 			// not try top....
-			if (rParent.Top >= (rDialog.Height + DevConvert.PtsToPixelsY(20)))
+			if ((rParent.Top - rDesktop.Top) >= (rDialog.Height + DevConvert.PtsToPixelsY(20)))
 			{
 				pt.X = rParent.Left + DevConvert.PtsToPixelsX(10);
 				pt.Y = rParent.Top - rDialog.Height - DevConvert.PtsToPixelsY(10);

@@ -103,22 +103,24 @@ namespace TORRADOR.GARVARO.Util
         }
         /// <summary>
         /// Shares the source's handle rather than opening a new one. Whichever of the two closes
-        /// first invalidates the key for the other.
+        /// first invalidates the key for the other; collecting this one leaves it open.
         /// </summary>
         public UtilReg( UtilReg Src )
         {
             // set our key to the src key
             m_hk = Src.m_hk;
+            GC.SuppressFinalize(this);
         }
 
         public UtilReg( RegistryKey rk )
         {
             m_hk = rk;
+            GC.SuppressFinalize(this);
         }
 
         /// <summary>
-        /// The finalizer closes the key, so a key handed in through the constructor or RegKey gets
-        /// closed when this object is collected, even if the caller still uses it.
+        /// The finalizer closes the key. An object built on a shared key has no finalizer, so the
+        /// key stays open for the caller that still uses it.
         /// </summary>
         ~UtilReg()
         {
@@ -389,6 +391,7 @@ namespace TORRADOR.GARVARO.Util
                 {
                     Console.WriteLine("TestSeven, DeleteSubKey nonexisting failed");
                 }
+                r6.Close();
             }
             r5.Close();
 
@@ -422,6 +425,7 @@ namespace TORRADOR.GARVARO.Util
             {
                 UtilReg r10 = new UtilReg();
                 r10.Open(r9, "EventLabels", false);
+                r10.Close();
             }
             r9.Close();
         }
@@ -446,8 +450,8 @@ namespace TORRADOR.GARVARO.Util
             return m_hk != null;
         }
         /// <summary>
-        /// Always closes the current key first, even when hk is that same key, which then makes hk
-        /// unusable. An empty or null subkey leaves the object with no key and returns false.
+        /// Closes the current key first, unless hk is that same key, which is still needed. An
+        /// empty or null subkey leaves the object with no key and returns false.
         /// </summary>
         public bool Open(RegistryKey hk, string lpSubKey, bool bWrite )
         {
@@ -456,7 +460,8 @@ namespace TORRADOR.GARVARO.Util
             {
                 if (m_hk != null)
                 {
-                    m_hk.Close();
+                    if (m_hk != hk)
+                        m_hk.Close();
                     m_hk = null;
                 }
                 if (lpSubKey != null && lpSubKey.Length > 0)
@@ -496,15 +501,19 @@ namespace TORRADOR.GARVARO.Util
         }
 
         /// <summary>
-        /// Returns true when the subkey is absent afterwards, including when it never existed. It
-        /// throws if m_hk is null, or if the subkey still has children.
+        /// Returns true when the subkey is absent afterwards, including when it never existed, and
+        /// false with no key or name. It throws if the subkey still has children.
         /// </summary>
         public bool DeleteSubKey(string lpSubKey )
         {
       
-            if (m_hk != null && lpSubKey != null)
-                m_hk.DeleteSubKey(lpSubKey, false);
-            return m_hk.OpenSubKey(lpSubKey) == null;
+            if (m_hk == null || lpSubKey == null)
+                return false;
+            m_hk.DeleteSubKey(lpSubKey, false);
+            RegistryKey hkLeft = m_hk.OpenSubKey(lpSubKey);
+            if (hkLeft != null)
+                hkLeft.Close();
+            return hkLeft == null;
         }
         /// <summary>
         /// Unlike DeleteSubKey, exceptions here, such as a missing subtree, are turned into false.
@@ -527,13 +536,14 @@ namespace TORRADOR.GARVARO.Util
         }
 
         /// <summary>
-        /// Success means the value is absent afterwards. A missing value counts as success.
+        /// Success means the value is absent afterwards. A missing value counts as success; with
+        /// no key there is no success.
         /// </summary>
         public bool DeleteValue( string lpValueName)
         {
             if (m_hk != null && lpValueName != null)
                 m_hk.DeleteValue(lpValueName, false);
-            return m_hk.GetValue(lpValueName) == null;
+            return m_hk != null && m_hk.GetValue(lpValueName) == null;
         }
 
         #endregion
@@ -579,7 +589,7 @@ namespace TORRADOR.GARVARO.Util
 
         /// <summary>
         /// The key-name overloads move this object onto the subkey for good, so later calls act on
-        /// the subkey. If it can't be opened, nothing is written but true is still returned.
+        /// the subkey. If it can't be opened, nothing is written and false is returned.
         /// </summary>
         public bool SetValue( string lpKeyName, string lpValueName, string lpValue )
         {
@@ -588,8 +598,9 @@ namespace TORRADOR.GARVARO.Util
             try
             {
                 // open the key
-                if (Open(lpKeyName, true))
-                    m_hk.SetValue(lpValueName, lpValue);
+                if (!Open(lpKeyName, true))
+                    return false;
+                m_hk.SetValue(lpValueName, lpValue);
             }
             catch (Exception)
             {
@@ -623,8 +634,9 @@ namespace TORRADOR.GARVARO.Util
             try
             {
                 // open the key
-                if (Open(lpKeyName, true))
-                    m_hk.SetValue(lpValueName, dwValue);
+                if (!Open(lpKeyName, true))
+                    return false;
+                m_hk.SetValue(lpValueName, dwValue);
             }
             catch (Exception)
             {
@@ -662,8 +674,9 @@ namespace TORRADOR.GARVARO.Util
             try
             {
                 // open the key
-                if (Open(lpKeyName, true))
-                    m_hk.SetValue(lpValueName, byteValues);
+                if (!Open(lpKeyName, true))
+                    return false;
+                m_hk.SetValue(lpValueName, byteValues);
             }
             catch (Exception)
             {
@@ -695,8 +708,8 @@ namespace TORRADOR.GARVARO.Util
                     return false;
                 }
             }
-            // Also returns true when there is no key or name, leaving the zero-filled buffer.
-            return true;
+            // Returns false when there is no key or name, leaving the zero-filled buffer.
+            return m_hk != null && lpValueName != null;
         }
         /// <summary>
         /// Both key-name getters move this object onto the subkey before reading, the same as the
@@ -734,8 +747,9 @@ namespace TORRADOR.GARVARO.Util
             try
             {
                 // open the key
-                if (Open(lpKeyName, true))
-                    m_hk.SetValue(lpValueName, dwValue);
+                if (!Open(lpKeyName, true))
+                    return false;
+                m_hk.SetValue(lpValueName, (int)dwValue);
             }
             catch (Exception)
             {
@@ -745,8 +759,8 @@ namespace TORRADOR.GARVARO.Util
             return true;
         }
         /// <summary>
-        /// Stored as a signed 32-bit DWORD, so 4294967295 is written as -1. The key-name overload
-        /// above passes the uint directly.
+        /// Stored as a signed 32-bit DWORD, so 4294967295 is written as -1, as by the key-name
+        /// overload above.
         /// </summary>
         public bool SetValue(string lpValueName, uint dwValue)
         {
@@ -766,8 +780,8 @@ namespace TORRADOR.GARVARO.Util
         }
 
         /// <summary>
-        /// On success with a null key or name, this returns true with -1. A value that isn't stored
-        /// as a DWORD fails the cast and returns false.
+        /// With a null key or name, this returns false with -1. A value that isn't stored as a
+        /// DWORD fails the cast and returns false.
         /// </summary>
         public bool GetValue(string lpValueName, out int dwValue)
         {
@@ -787,7 +801,7 @@ namespace TORRADOR.GARVARO.Util
                     return false;
                 }
             }
-            return true;
+            return m_hk != null && lpValueName != null;
         }
         public bool GetValue( string lpKeyName, string lpValueName, out uint dwValue )
         {
@@ -815,7 +829,7 @@ namespace TORRADOR.GARVARO.Util
                     return false;
                 }
             }
-            return true;
+            return m_hk != null && lpValueName != null;
         }
 
         public bool GetValue( string lpKeyName, string lpValueName, out bool bValue)
@@ -875,7 +889,7 @@ namespace TORRADOR.GARVARO.Util
                     return false;
                 }
             }
-            return (null != sValue);
+            return (m_hk != null && lpValueName != null && null != sValue);
         }
 
         public bool GetValue( out string sValue )
@@ -893,7 +907,7 @@ namespace TORRADOR.GARVARO.Util
                     return false;
                 }
             }
-            return (null != sValue);
+            return (m_hk != null && null != sValue);
         }
 
         public string[] GetSubKeyNames()

@@ -29,9 +29,9 @@ namespace TORRADOR.GARVARO.Util
         /// <param name="wcsParameters"></param>
         /// <param name="wcsDirectory"></param>
         /// <param name="nShowCmd"></param>
-        /// <returns></returns>
+        /// <returns>a value above 32 on success, else an error code</returns>
         [DllImport("shell32.dll")]
-        public static extern bool ShellExecuteW(
+        public static extern IntPtr ShellExecuteW(
             System.IntPtr hwnd,
             [MarshalAs(UnmanagedType.LPWStr)]
             string wcsOperation,

@@ -81,9 +81,9 @@ namespace TORRADOR.GARVARO.Win32 {
 					else sRet += "Disabled";
 					break;
 				case WM.ACTIVATE:
-					if((int)m.WParam == 0) sRet += "Inactive";
-					else if((int)m.WParam == 1) sRet += "Active";
-					else if((int)m.WParam == 2) sRet += "ClickActive";
+					if(((int)m.WParam & 0xFFFF) == 0) sRet += "Inactive";
+					else if(((int)m.WParam & 0xFFFF) == 1) sRet += "Active";
+					else if(((int)m.WParam & 0xFFFF) == 2) sRet += "ClickActive";
 					sRet += " hwnd(" + ((int)m.LParam).ToString("X") + ")";
 					break;
 				case WM.WINDOWPOSCHANGED:
@@ -106,7 +106,7 @@ namespace TORRADOR.GARVARO.Win32 {
 
 				default:
 					sRet += "WParam(" + ((int)m.WParam).ToString() +")";
-					sRet += "LParam(" + ((int)m.LParam).ToString() +")";
+					sRet += "LParam(" + m.LParam.ToInt64().ToString() +")";
 					break;
 			}
 			Console.WriteLine(sRet);

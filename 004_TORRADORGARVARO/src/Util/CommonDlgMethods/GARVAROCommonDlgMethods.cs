@@ -7,18 +7,15 @@ namespace TORRADOR.GARVARO.Util.CommonDlgMethods
 {
 	#region Win32 Structures
 	/// <summary>
-	/// Explicit offsets assume 4-byte pointers; on a 64-bit process the IntPtr at offset 0 is 8
-	/// bytes wide and overlaps idFrom.
+	/// Laid out in order with pointer-sized handle and id, so the offsets follow the process's
+	/// pointer size, 32-bit or 64-bit.
 	/// </summary>
-	[StructLayout(LayoutKind.Explicit)]
+	[StructLayout(LayoutKind.Sequential)]
 	public struct NMHDR
 	{
-		[FieldOffset(0)]
 		public IntPtr hWndFrom;
-		[FieldOffset(4)]
-		public ushort idFrom;
-		[FieldOffset(8)]
-		public ushort code;
+		public UIntPtr idFrom;
+		public uint code;
 	}
 
 	public struct RECT
@@ -49,17 +46,13 @@ namespace TORRADOR.GARVARO.Util.CommonDlgMethods
 	}
 
 	/// <summary>
-	/// Offsets 12 and 16 follow the 12-byte NMHDR above, so they too hold only for a 4-byte pointer
-	/// size.
+	/// The two pointers follow the NMHDR above, laid out in order as well.
 	/// </summary>
-	[StructLayout(LayoutKind.Explicit)]
+	[StructLayout(LayoutKind.Sequential)]
 		public struct OfNotify
 	{
-		[FieldOffset(0)]
 		public NMHDR hdr;
-		[FieldOffset(12)]
 		public IntPtr ipOfn;
-		[FieldOffset(16)]
 		public IntPtr ipFile;
 	}
 	#endregion
@@ -69,7 +62,7 @@ namespace TORRADOR.GARVARO.Util.CommonDlgMethods
 	/// Hook callback signature for a common file dialog; the delegate must stay referenced while
 	/// the dialog runs or it can be collected.
 	/// </summary>
-	public delegate IntPtr OfnHookProc(IntPtr hWnd, ushort msg, int wParam, int lParam);
+	public delegate IntPtr OfnHookProc(IntPtr hWnd, ushort msg, IntPtr wParam, IntPtr lParam);
 	#endregion
 }
 
