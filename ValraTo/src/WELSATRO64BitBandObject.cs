@@ -396,7 +396,6 @@ namespace ValraTo
             {
                 IntPtr hdc = e.Graphics.GetHdc();
                 Rectangle r = e.ClipRectangle;
-                r = new Rectangle(r.Left, e.ClipRectangle.Top, e.ClipRectangle.Width, e.ClipRectangle.Height);
 
                 DrawThemeParentBackground(this.Handle, hdc, ref r);
                 e.Graphics.ReleaseHdc(hdc);
@@ -410,7 +409,6 @@ namespace ValraTo
             {
                 IntPtr hdc = e.Graphics.GetHdc();
                 Rectangle r = e.ClipRectangle;
-                r = new Rectangle(r.Left, e.ClipRectangle.Top, e.ClipRectangle.Width, e.ClipRectangle.Height);
 
                 DrawThemeParentBackground(this.Handle, hdc, ref r);
                 e.Graphics.ReleaseHdc(hdc);
@@ -532,7 +530,7 @@ namespace ValraTo
                         for (int i = 0; i < collFrameCount; i++)
                         {
                             object idx = i;
-                            IHTMLWindow2 frame_window = (IHTMLWindow2)((mshtml.IHTMLFramesCollection2)((IHTMLDocument2)this.browser.Document).frames).item(ref idx);
+                            IHTMLWindow2 frame_window = (IHTMLWindow2)((IHTMLDocument2)this.browser.Document).frames.item(ref idx);
                             try
                             {
                                 if (frame_window != null)
@@ -1174,8 +1172,7 @@ namespace ValraTo
                     try
                     {
                         HTMLWindow2Class browserWindow = varUnk as HTMLWindow2Class;
-                        IHTMLDocument2 doc = null;
-                        doc = browserWindow.IHTMLWindow2_get_document();
+                        IHTMLDocument2 doc = browserWindow.IHTMLWindow2_get_document();
                         doc.execCommand("copy", false, null);
                         this.Title = doc.title;
                         this.path = doc.url;
@@ -1225,8 +1222,8 @@ namespace ValraTo
             {
                 HTMLDocument browserWindow = varUnk as HTMLDocument;
                 browserWindow.execCommand("copy", false, null);
-                this.Title = ((DispHTMLDocument)browserWindow).title;
-                this.path = ((DispHTMLDocument)browserWindow).url;
+                this.Title = browserWindow.title;
+                this.path = browserWindow.url;
                 TunnelFrames(false);
             }
             catch (Exception exe)

@@ -603,8 +603,8 @@ namespace TORRADOR.GARVARO.Lite
 
         private void AdjustSize(bool bCropping)
         {
-            int nXSizer = (int)(m_rPictureSize.Width + HORIZONTAL_MARGIN);
-            int nYSizer = (int)(m_rPictureSize.Height + VERTICAL_MARGIN);
+            int nXSizer = m_rPictureSize.Width + HORIZONTAL_MARGIN;
+            int nYSizer = m_rPictureSize.Height + VERTICAL_MARGIN;
             bool bSize = false;
 
             // if image is smaller than permitted size-bound

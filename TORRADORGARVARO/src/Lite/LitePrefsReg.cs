@@ -637,7 +637,7 @@ namespace TORRADOR.GARVARO.Lite
 			set
 			{
 				// Stored as 1 or 0. The getter treats any non-zero value as true.
-				if (!SetPref(PSNROOT + GARVARO_REG_FIND,GARVARO_REG_FIND_SEARCHTRASH,(value==true?(int)1:(int)0)))
+				if (!SetPref(PSNROOT + GARVARO_REG_FIND,GARVARO_REG_FIND_SEARCHTRASH,(value==true?1:0)))
 					TORRADOR.GARVARO.Util.GARVAROLogger.Error("Couldn't set Search Trash in Registry");
 			}
 		}
@@ -700,7 +700,7 @@ namespace TORRADOR.GARVARO.Lite
 			{
 				int nNoteColor;
 				if (!GetPref(PSNROOT + GARVARO_REG_SYSTEM,GARVARO_REG_SYSTEM_DEFAULT_NOTECOLORNAME,out nNoteColor))
-					nNoteColor = (int) GARVARO_REG_SYSTEM_DEFAULT_NOTECOLOR;
+					nNoteColor = GARVARO_REG_SYSTEM_DEFAULT_NOTECOLOR;
 				return nNoteColor;
 			}
 			set
@@ -969,12 +969,12 @@ namespace TORRADOR.GARVARO.Lite
 					// Display Rectangle requires left, top,width and height
 					// but we have to store the actual values left,top,right,bottom
 					// so convert them and return the display rect
-					int left = (int) BitConverter.ToInt32(buff,0);
+					int left = BitConverter.ToInt32(buff,0);
 					// BitConverter reads in machine byte order, matching the order SetPref writes
 					// with. Offsets 0, 4, 8 and 12 hold left, top, right and bottom.
-					int top	 = (int) BitConverter.ToInt32(buff,4);
-					int right = (int) BitConverter.ToInt32(buff,8);
-					int bottom = (int) BitConverter.ToInt32(buff,12);
+					int top	 = BitConverter.ToInt32(buff,4);
+					int right = BitConverter.ToInt32(buff,8);
+					int bottom = BitConverter.ToInt32(buff,12);
 					// Converts edges to size. For example, stored 10,20,110,70 gives
 					// Rectangle(10,20,100,50). Right less than left yields a negative width, which
 					// is passed through unchanged.
@@ -1006,10 +1006,10 @@ namespace TORRADOR.GARVARO.Lite
 					// Display Rectangle requires left, top,width and height
 					// but we have to store the actual values left,top,right,bottom
 					// so convert them and return the display rect
-					int left = (int) BitConverter.ToInt32(buff,0);
-					int top	 = (int) BitConverter.ToInt32(buff,4);
-					int right = (int) BitConverter.ToInt32(buff,8);
-					int bottom = (int) BitConverter.ToInt32(buff,12);
+					int left = BitConverter.ToInt32(buff,0);
+					int top	 = BitConverter.ToInt32(buff,4);
+					int right = BitConverter.ToInt32(buff,8);
+					int bottom = BitConverter.ToInt32(buff,12);
 					int width = right - left;
 					int height = bottom - top;
 					pData = new Rectangle(left,top,width,height);

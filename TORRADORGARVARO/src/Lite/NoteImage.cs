@@ -91,7 +91,6 @@ namespace TORRADOR.GARVARO.Lite
 				// type read from a stream matches only when it was written the same way. The DIB
 				// branch handles a headerless bitmap; every other type goes straight to
 				// Image.FromStream.
-				DWORD dwBMP = BitConverter.ToUInt32(System.Text.Encoding.ASCII.GetBytes("BMP_"), 0);
 				DWORD dwDIB = BitConverter.ToUInt32(System.Text.Encoding.ASCII.GetBytes("DIB_"), 0);
 				// It has a BMP header, write it out, and read the rest in as a normal image.
 				if (dwType == dwDIB)
@@ -212,7 +211,6 @@ namespace TORRADOR.GARVARO.Lite
 				DWORD dwLength = 0;
 				if ( bstream.Read(out dwLength) )
 				{
-					DWORD dwBMP = BitConverter.ToUInt32(System.Text.Encoding.ASCII.GetBytes("BMP_"), 0);
 					DWORD dwDIB = BitConverter.ToUInt32(System.Text.Encoding.ASCII.GetBytes("DIB_"), 0);
 					// It has a BMP header, write it out, and read the rest in as a normal image.
 					if (dwType == dwDIB)
@@ -313,7 +311,6 @@ namespace TORRADOR.GARVARO.Lite
 			Image img = null;
 			try
 			{
-				DWORD dwBMP = BitConverter.ToUInt32(System.Text.Encoding.ASCII.GetBytes("BMP_"), 0);
 				DWORD dwDIB = BitConverter.ToUInt32(System.Text.Encoding.ASCII.GetBytes("DIB_"), 0);
 				// It has a BMP header, write it out, and read the rest in as a normal image.
 				if (dwType == dwDIB)
@@ -812,9 +809,6 @@ namespace TORRADOR.GARVARO.Lite
 			// The image type from XML replaces ImageID before decoding, so LoadImage below
 			// receives the stored type.
 			GARVAROImage.ImageID = imgType;	// should be already there.
-            
-			DWORD dwBMP = BitConverter.ToUInt32(System.Text.Encoding.ASCII.GetBytes("BMP_"), 0);
-			DWORD dwDIB = BitConverter.ToUInt32(System.Text.Encoding.ASCII.GetBytes("DIB_"), 0);
 
 			string szID = null;
 			XMLUtil.GetChildElement(she, "id", ref szID);
@@ -866,7 +860,6 @@ namespace TORRADOR.GARVARO.Lite
 			try
 			{
 				file = new TempFileStream();
-				DWORD dwBMP = BitConverter.ToUInt32(System.Text.Encoding.ASCII.GetBytes("BMP_"), 0);
 				DWORD dwDIB = BitConverter.ToUInt32(System.Text.Encoding.ASCII.GetBytes("DIB_"), 0);
 
 				// Type 0 is treated as DIB. The BMP is written without its 14-byte file header,
@@ -1036,7 +1029,6 @@ namespace TORRADOR.GARVARO.Lite
 				// The caller owns the returned stream and must dispose it. On an error it may be
 				// returned partly written, or null if creation failed.
 				stmT = new TempFileStream();
-				DWORD dwBMP = BitConverter.ToUInt32(System.Text.Encoding.ASCII.GetBytes("BMP_"), 0);
 				DWORD dwDIB = BitConverter.ToUInt32(System.Text.Encoding.ASCII.GetBytes("DIB_"), 0);
 
 				// Type 0 means "choose for me": BMP is used and the DIB code is reported back

@@ -515,9 +515,9 @@ namespace TORRADOR.GARVARO.Lite
 			// Negative wheel deltas mean scrolling down; the raw delta goes to the host unchanged.
 			int iDelta = e.Delta;
 			if (iDelta < 0)
-				GARVARORequest.Invoke(m_Control, this, new GARVARORequestArgs(GARVARORequestID.MouseWheelDown, (int) iDelta));
+				GARVARORequest.Invoke(m_Control, this, new GARVARORequestArgs(GARVARORequestID.MouseWheelDown, iDelta));
 			else
-				GARVARORequest.Invoke(m_Control, this, new GARVARORequestArgs(GARVARORequestID.MouseWheelUp, (int) iDelta));
+				GARVARORequest.Invoke(m_Control, this, new GARVARORequestArgs(GARVARORequestID.MouseWheelUp, iDelta));
 		}
 
 		public void Draw(PaintEventArgs e)
@@ -582,7 +582,7 @@ namespace TORRADOR.GARVARO.Lite
 					if (!newRect.Equals(this.Bounds))
 					{
 						GARVAROLogger.Debug("NoteImage Request Resize: " + newRect.ToString() + "Current: " + this.Bounds.ToString());
-						GARVAROEvent.Fire(OnNoteEvent, this, new GARVAROEventArgs(GARVAROEventID.ChangeImageSize, (Rectangle)newRect));
+						GARVAROEvent.Fire(OnNoteEvent, this, new GARVAROEventArgs(GARVAROEventID.ChangeImageSize, newRect));
 						this.m_garvaroPictBox.Bounds = new Rectangle(0, 0, this.Width, this.Height);
 					}
 					

@@ -1169,7 +1169,7 @@ namespace TORRADOR.GARVARO.Util
                 byte[] bytesBuf = new byte[64];
 
                 Encoding.Unicode.GetBytes(tzi.StandardName, 0, tzi.StandardName.Length, bytesBuf, 0);
-                Write(bytesBuf, (int)64);
+                Write(bytesBuf, 64);
 
                 Write(tzi.StandardDate);
                 Write(tzi.StandardBias);
@@ -1177,7 +1177,7 @@ namespace TORRADOR.GARVARO.Util
                 bytesBuf = new byte[64];
 
                 Encoding.Unicode.GetBytes(tzi.DaylightName, 0, tzi.DaylightName.Length, bytesBuf, 0);
-                Write(bytesBuf, (int)64);
+                Write(bytesBuf, 64);
 
                 Write(tzi.DaylightDate);
                 Write(tzi.DaylightBias);
@@ -1276,7 +1276,7 @@ namespace TORRADOR.GARVARO.Util
 		{
             System.IntPtr iNewPos = new IntPtr(0); // unused
 			 
-			long lNewPos = (long)dwLong;
+			long lNewPos = dwLong;
 			// The offset is relative to the current position (STREAM_SEEK_CUR).
 			m_theStream.Seek(lNewPos, (int)STREAM_SEEK.STREAM_SEEK_CUR, iNewPos);
 			return true;
