@@ -851,38 +851,38 @@ namespace ValraTo
             try
             {
                 theBob = new TORRADOR.GARVARO.Util.TempFileStream();
-                UInt32 dibType = System.BitConverter.ToUInt32(System.Text.Encoding.ASCII.GetBytes("DIB_"), 0);
+                UInt32 dibType = TORRADOR.GARVARO.Util.BOBID.DWImageID(TORRADOR.GARVARO.Util.BOBID.BOB_DIB);
                 if ((dwType == dibType) || (dwType == 0))
                 {
                     ImageFormat f = ImageFormat.Bmp;
                     theImage.Save(theBob, f);
                     dwType = dibType;
                 }
-                else if (dwType == TORRADOR.GARVARO.Util.BOBID.DWImageID("DIB_"))
+                else if (dwType == TORRADOR.GARVARO.Util.BOBID.DWImageID(TORRADOR.GARVARO.Util.BOBID.BOB_DIB))
                 {
                     theImage.Save(theBob, ImageFormat.Bmp);
                 }
-                else if (dwType == TORRADOR.GARVARO.Util.BOBID.DWImageID("JPG_"))
+                else if (dwType == TORRADOR.GARVARO.Util.BOBID.DWImageID(TORRADOR.GARVARO.Util.BOBID.BOB_JPG))
                 {
                     theImage.Save(theBob, ImageFormat.Jpeg);
                 }
-                else if (dwType == TORRADOR.GARVARO.Util.BOBID.DWImageID("GIF_"))
+                else if (dwType == TORRADOR.GARVARO.Util.BOBID.DWImageID(TORRADOR.GARVARO.Util.BOBID.BOB_GIF))
                 {
                     theImage.Save(theBob, ImageFormat.Gif);
                 }
-                else if (dwType == TORRADOR.GARVARO.Util.BOBID.DWImageID("PNG_"))
+                else if (dwType == TORRADOR.GARVARO.Util.BOBID.DWImageID(TORRADOR.GARVARO.Util.BOBID.BOB_PNG))
                 {
                     theImage.Save(theBob, ImageFormat.Png);
                 }
-                else if (dwType == TORRADOR.GARVARO.Util.BOBID.DWImageID("WMF_"))
+                else if (dwType == TORRADOR.GARVARO.Util.BOBID.DWImageID(TORRADOR.GARVARO.Util.BOBID.BOB_WMF))
                 {
                     theImage.Save(theBob, ImageFormat.Wmf);
                 }
-                else if (dwType == TORRADOR.GARVARO.Util.BOBID.DWImageID("EMF_"))
+                else if (dwType == TORRADOR.GARVARO.Util.BOBID.DWImageID(TORRADOR.GARVARO.Util.BOBID.BOB_EMF))
                 {
                     theImage.Save(theBob, ImageFormat.Emf);
                 }
-                else if (dwType == TORRADOR.GARVARO.Util.BOBID.DWImageID("MEMORYBMP_"))
+                else if (dwType == TORRADOR.GARVARO.Util.BOBID.DWImageID(TORRADOR.GARVARO.Util.BOBID.BOB_MEMORYBMP))
                 {
                     theImage.Save(theBob, ImageFormat.Png);
                 }

@@ -59,22 +59,22 @@ namespace TORRADOR.GARVARO.Lite {
 		public void SetBOBData(System.Drawing.Imaging.ImageFormat rf)
 		{
 			if (rf.Guid == System.Drawing.Imaging.ImageFormat.Bmp.Guid){
-				m_dwImageID = BOBID.DWImageID("DIB_");
+				m_dwImageID = BOBID.DWImageID(BOBID.BOB_DIB);
 			}else if (rf.Guid == System.Drawing.Imaging.ImageFormat.Jpeg.Guid){
-				m_dwImageID = BOBID.DWImageID("JPG_");
+				m_dwImageID = BOBID.DWImageID(BOBID.BOB_JPG);
 			}else if (rf.Guid == System.Drawing.Imaging.ImageFormat.Gif.Guid){
 				// GIF images are given the PNG ID, the same as PNG.
-				m_dwImageID = BOBID.DWImageID("PNG_");
+				m_dwImageID = BOBID.DWImageID(BOBID.BOB_PNG);
 			}else if (rf.Guid == System.Drawing.Imaging.ImageFormat.Png.Guid){
-				m_dwImageID = BOBID.DWImageID("PNG_");
+				m_dwImageID = BOBID.DWImageID(BOBID.BOB_PNG);
 			}else if (rf.Guid == System.Drawing.Imaging.ImageFormat.Wmf.Guid){
-				m_dwImageID = BOBID.DWImageID("WMF_");
+				m_dwImageID = BOBID.DWImageID(BOBID.BOB_WMF);
 			}else if (rf.Guid == System.Drawing.Imaging.ImageFormat.Emf.Guid){
-				m_dwImageID = BOBID.DWImageID("EMF_");
+				m_dwImageID = BOBID.DWImageID(BOBID.BOB_EMF);
 			}else if (rf.Guid == System.Drawing.Imaging.ImageFormat.MemoryBmp.Guid){
-				m_dwImageID = BOBID.DWImageID("MEMORYBMP_");
+				m_dwImageID = BOBID.DWImageID(BOBID.BOB_MEMORYBMP);
 			}else{
-				m_dwImageID = BOBID.DWImageID("DIB_");
+				m_dwImageID = BOBID.DWImageID(BOBID.BOB_DIB);
 			}
 			
 		}

@@ -91,7 +91,7 @@ namespace TORRADOR.GARVARO.Lite
 				// type read from a stream matches only when it was written the same way. The DIB
 				// branch handles a headerless bitmap; every other type goes straight to
 				// Image.FromStream.
-				DWORD dwDIB = BitConverter.ToUInt32(System.Text.Encoding.ASCII.GetBytes("DIB_"), 0);
+				DWORD dwDIB = BOBID.DWImageID(BOBID.BOB_DIB);
 				// It has a BMP header, write it out, and read the rest in as a normal image.
 				if (dwType == dwDIB)
 				{
@@ -211,7 +211,7 @@ namespace TORRADOR.GARVARO.Lite
 				DWORD dwLength = 0;
 				if ( bstream.Read(out dwLength) )
 				{
-					DWORD dwDIB = BitConverter.ToUInt32(System.Text.Encoding.ASCII.GetBytes("DIB_"), 0);
+					DWORD dwDIB = BOBID.DWImageID(BOBID.BOB_DIB);
 					// It has a BMP header, write it out, and read the rest in as a normal image.
 					if (dwType == dwDIB)
 					{
@@ -311,7 +311,7 @@ namespace TORRADOR.GARVARO.Lite
 			Image img = null;
 			try
 			{
-				DWORD dwDIB = BitConverter.ToUInt32(System.Text.Encoding.ASCII.GetBytes("DIB_"), 0);
+				DWORD dwDIB = BOBID.DWImageID(BOBID.BOB_DIB);
 				// It has a BMP header, write it out, and read the rest in as a normal image.
 				if (dwType == dwDIB)
 				{
@@ -860,7 +860,7 @@ namespace TORRADOR.GARVARO.Lite
 			try
 			{
 				file = new TempFileStream();
-				DWORD dwDIB = BitConverter.ToUInt32(System.Text.Encoding.ASCII.GetBytes("DIB_"), 0);
+				DWORD dwDIB = BOBID.DWImageID(BOBID.BOB_DIB);
 
 				// Type 0 is treated as DIB. The BMP is written without its 14-byte file header,
 				// preceded by the remaining length; e.g. a 1200-byte BMP writes 1186, then bytes
@@ -880,19 +880,19 @@ namespace TORRADOR.GARVARO.Lite
 				}
 				else
 				{
-					if (dwType == BOBID.DWImageID("DIB_"))
+					if (dwType == BOBID.DWImageID(BOBID.BOB_DIB))
 						theImage.Save(file, ImageFormat.Bmp);
-					else if (dwType == BOBID.DWImageID("JPG_"))
+					else if (dwType == BOBID.DWImageID(BOBID.BOB_JPG))
 						theImage.Save(file, ImageFormat.Jpeg);
-					else if (dwType == BOBID.DWImageID("GIF_"))
+					else if (dwType == BOBID.DWImageID(BOBID.BOB_GIF))
 						theImage.Save(file, ImageFormat.Gif);
-					else if (dwType == BOBID.DWImageID("PNG_"))
+					else if (dwType == BOBID.DWImageID(BOBID.BOB_PNG))
 						theImage.Save(file, ImageFormat.Png);
-					else if (dwType == BOBID.DWImageID("WMF_"))
+					else if (dwType == BOBID.DWImageID(BOBID.BOB_WMF))
 						theImage.Save(file, ImageFormat.Wmf);
-					else if (dwType == BOBID.DWImageID("EMF_"))
+					else if (dwType == BOBID.DWImageID(BOBID.BOB_EMF))
 						theImage.Save(file, ImageFormat.Emf);
-					else if (dwType == BOBID.DWImageID("MEMORYBMP_"))
+					else if (dwType == BOBID.DWImageID(BOBID.BOB_MEMORYBMP))
 						theImage.Save(file, ImageFormat.Png);
 					else // default
 						theImage.Save(file, ImageFormat.Bmp);
@@ -1029,7 +1029,7 @@ namespace TORRADOR.GARVARO.Lite
 				// The caller owns the returned stream and must dispose it. On an error it may be
 				// returned partly written, or null if creation failed.
 				stmT = new TempFileStream();
-				DWORD dwDIB = BitConverter.ToUInt32(System.Text.Encoding.ASCII.GetBytes("DIB_"), 0);
+				DWORD dwDIB = BOBID.DWImageID(BOBID.BOB_DIB);
 
 				// Type 0 means "choose for me": BMP is used and the DIB code is reported back
 				// through the ref parameter.
@@ -1041,19 +1041,19 @@ namespace TORRADOR.GARVARO.Lite
 				}
 				else
 				{
-					if (dwType == BOBID.DWImageID("DIB_"))
+					if (dwType == BOBID.DWImageID(BOBID.BOB_DIB))
 						theImage.Save(stmT, ImageFormat.Bmp);
-					else if (dwType == BOBID.DWImageID("JPG_"))
+					else if (dwType == BOBID.DWImageID(BOBID.BOB_JPG))
 						theImage.Save(stmT, ImageFormat.Jpeg);
-					else if (dwType == BOBID.DWImageID("GIF_"))
+					else if (dwType == BOBID.DWImageID(BOBID.BOB_GIF))
 						theImage.Save(stmT, ImageFormat.Gif);
-					else if (dwType == BOBID.DWImageID("PNG_"))
+					else if (dwType == BOBID.DWImageID(BOBID.BOB_PNG))
 						theImage.Save(stmT, ImageFormat.Png);
-					else if (dwType == BOBID.DWImageID("WMF_"))
+					else if (dwType == BOBID.DWImageID(BOBID.BOB_WMF))
 						theImage.Save(stmT, ImageFormat.Wmf);
-					else if (dwType == BOBID.DWImageID("EMF_"))
+					else if (dwType == BOBID.DWImageID(BOBID.BOB_EMF))
 						theImage.Save(stmT, ImageFormat.Emf);
-					else if (dwType == BOBID.DWImageID("MEMORYBMP_"))
+					else if (dwType == BOBID.DWImageID(BOBID.BOB_MEMORYBMP))
 						theImage.Save(stmT, ImageFormat.Png);
 					else // default
 						theImage.Save(stmT, ImageFormat.Bmp);
