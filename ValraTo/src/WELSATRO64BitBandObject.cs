@@ -808,18 +808,18 @@ namespace ValraTo
 
                     int nlen = (int)imgStream.Length;
 
-                    byte[] IntPtrbob = new byte[nlen];
+                    byte[] bobBytes = new byte[nlen];
 
-                    int nNumBytes = imgStream.Read(IntPtrbob, 0, nlen);
+                    int nNumBytes = imgStream.Read(bobBytes, 0, nlen);
                     if (nNumBytes == nlen)
                     {
                         uint dwuuIDLen = 0;
-                        byte[] idBase64 = null;
+                        byte[] uuencodedBob = null;
                         try
                         {
-                            if (TORRADOR.GARVARO.Util.uucode.uuencode(IntPtrbob, (uint)nNumBytes, ref idBase64, ref dwuuIDLen))
+                            if (TORRADOR.GARVARO.Util.uucode.uuencode(bobBytes, (uint)nNumBytes, ref uuencodedBob, ref dwuuIDLen))
                             {
-                                TORRADOR.GARVARO.Util.XMLUtil.SetChildElement(xmlData, "bobdata", Encoding.ASCII.GetString(idBase64));
+                                TORRADOR.GARVARO.Util.XMLUtil.SetChildElement(xmlData, "bobdata", Encoding.ASCII.GetString(uuencodedBob));
                                 TORRADOR.GARVARO.Util.XMLUtil.SetChildElement(xmlID, "length", nlen);
                             }
                         }

@@ -49,23 +49,23 @@ namespace TORRADOR.GARVARO.Lite
         private System.Windows.Forms.MenuItem mnuOneEighty;
         private System.Windows.Forms.MenuItem mnuUndo;
 
-        private GARVAROEventHandler d = null;
-        private EventHandler         f = null;
+        private GARVAROEventHandler noteEventHandler = null;
+        private EventHandler imageStateChangeHandler = null;
         public  event GARVAROEventHandler OnNoteEvent
         {
             // Synchronized locks on the instance, so adding and removing handlers from other
             // threads cannot lose a subscription.
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)] 
-            add { d += value; }
+            add { noteEventHandler += value; }
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)] 
-            remove { d -= value; }
+            remove { noteEventHandler -= value; }
         }
         public  event EventHandler OnImageStateChange
         {
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)] 
-            add { f += value; }
+            add { imageStateChangeHandler += value; }
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)] 
-            remove { f -= value; }
+            remove { imageStateChangeHandler -= value; }
         }
 
         public IMAGE_TRANSFORMS _lastSave = new IMAGE_TRANSFORMS();
@@ -629,7 +629,7 @@ namespace TORRADOR.GARVARO.Lite
             if (bSize)
             {
                 Rectangle cRect = new Rectangle(0, 0, nXSizer, nYSizer);
-                GARVAROEvent.Fire(d, this, new GARVAROEventArgs(GARVAROEventID.ChangeImageSize, cRect));
+                GARVAROEvent.Fire(noteEventHandler, this, new GARVAROEventArgs(GARVAROEventID.ChangeImageSize, cRect));
             }
         }
 
@@ -1126,9 +1126,9 @@ namespace TORRADOR.GARVARO.Lite
                 // size between the load-begin and load-end events.
                 Size = new Size(DrawingRect.Width + HORIZONTAL_MARGIN, DrawingRect.Height + VERTICAL_MARGIN);
 
-                GARVAROEvent.Fire(d, this, GARVAROEventID.ImageLoadBegin);
+                GARVAROEvent.Fire(noteEventHandler, this, GARVAROEventID.ImageLoadBegin);
                 AdjustSize(false);
-                GARVAROEvent.Fire(d, this, GARVAROEventID.ImageLoadEnd);
+                GARVAROEvent.Fire(noteEventHandler, this, GARVAROEventID.ImageLoadEnd);
                 Invalidate();
                 // This becomes the baseline for SaveImageDirty. The assignment copies the struct,
                 // and its matrices are cloned when read.
@@ -1202,7 +1202,7 @@ namespace TORRADOR.GARVARO.Lite
                 // that rotation introduced.
                 mTransform.Translate(-x+point[0].X, -y+point[0].Y, MatrixOrder.Append);
 
-                Rectangle damRec = new Rectangle(new Point(0, 0), actualSize);
+                Rectangle destRec = new Rectangle(new Point(0, 0), actualSize);
                 Rectangle srcRec = m_imageTransforms.Crop;
 
                 if (m_imageTransforms.Transparency == PicTransparencyOptions.WHITE ||
@@ -1239,7 +1239,7 @@ namespace TORRADOR.GARVARO.Lite
                                 gTemp.DrawImage(bmpChk, new Rectangle(
                                                 new Point(0, 0),
                                                 Image.Size));
-                                g.DrawImage(bmpTmp, damRec, srcRec, GraphicsUnit.Pixel);
+                                g.DrawImage(bmpTmp, destRec, srcRec, GraphicsUnit.Pixel);
                             }
                         }
                         Safe.Dispose(bmpChk);
@@ -1262,10 +1262,10 @@ namespace TORRADOR.GARVARO.Lite
 
                     using (SolidBrush brshFill = new SolidBrush(this.BackColor))
                     {
-                        g.FillRectangle(brshFill, damRec);
+                        g.FillRectangle(brshFill, destRec);
                     }
  
-                    g.DrawImage(bmpNew, damRec, srcRec, GraphicsUnit.Pixel);
+                    g.DrawImage(bmpNew, destRec, srcRec, GraphicsUnit.Pixel);
                     Safe.Dispose(bmpNew);
                 }
                 else if (Image.IsAlphaPixelFormat(m_GARVAROImage.Image.PixelFormat)
@@ -1289,7 +1289,7 @@ namespace TORRADOR.GARVARO.Lite
                             // to the transformed picture.
                             mTransform.Translate(-m_rPictureLoc.X -g.Transform.OffsetX, -m_rPictureLoc.Y -g.Transform.OffsetY, MatrixOrder.Append);
                             gTemp.Transform = mTransform;
-                            gTemp.DrawImage(m_GARVAROImage.Image, new Rectangle(new Point(0,0), damRec.Size), srcRec, GraphicsUnit.Pixel);
+                            gTemp.DrawImage(m_GARVAROImage.Image, new Rectangle(new Point(0,0), destRec.Size), srcRec, GraphicsUnit.Pixel);
                             Point srcPt = new Point(
                                 m_rPictureLoc.X,
                                 m_rPictureLoc.Y);
@@ -1306,7 +1306,7 @@ namespace TORRADOR.GARVARO.Lite
                 else
                 {
                     g.Transform = mTransform;
-                    g.DrawImage(Image, damRec, srcRec, GraphicsUnit.Pixel);
+                    g.DrawImage(Image, destRec, srcRec, GraphicsUnit.Pixel);
                 }
             }
             catch(Exception e)
@@ -1573,7 +1573,7 @@ namespace TORRADOR.GARVARO.Lite
             // the state before the rotation.
             Push(m_imageTransforms);
 
-            GARVAROEvent.Fire(d, this, GARVAROEventID.ImageLoadBegin);
+            GARVAROEvent.Fire(noteEventHandler, this, GARVAROEventID.ImageLoadBegin);
 
             Matrix mTransform = m_imageTransforms.Rotation;
             // Each rotation is appended to the existing one, so successive rotations add up. Size
@@ -1585,7 +1585,7 @@ namespace TORRADOR.GARVARO.Lite
             AdjustSize(false);
             AlignImage();
 
-            GARVAROEvent.Fire(d, this, GARVAROEventID.ImageLoadEnd);
+            GARVAROEvent.Fire(noteEventHandler, this, GARVAROEventID.ImageLoadEnd);
             Dirty = true;
             WND.SetRedraw(this.Handle, true);
 
@@ -1604,7 +1604,7 @@ namespace TORRADOR.GARVARO.Lite
             WND.SetRedraw(this.Handle, false);
             Push(m_imageTransforms);
 
-            GARVAROEvent.Fire(d, this, GARVAROEventID.ImageLoadBegin);
+            GARVAROEvent.Fire(noteEventHandler, this, GARVAROEventID.ImageLoadBegin);
 
             Matrix mTransform = m_imageTransforms.Rotation;
             // Appending 270° gives the same result as a 90° counter-clockwise turn.
@@ -1615,7 +1615,7 @@ namespace TORRADOR.GARVARO.Lite
             AdjustSize(false);
             AlignImage();
 
-            GARVAROEvent.Fire(d, this, GARVAROEventID.ImageLoadEnd);
+            GARVAROEvent.Fire(noteEventHandler, this, GARVAROEventID.ImageLoadEnd);
             Dirty = true;
             WND.SetRedraw(this.Handle, true);
 
@@ -1634,7 +1634,7 @@ namespace TORRADOR.GARVARO.Lite
             WND.SetRedraw(this.Handle, false);
             Push(m_imageTransforms);
 
-            GARVAROEvent.Fire(d, this, GARVAROEventID.ImageLoadBegin);
+            GARVAROEvent.Fire(noteEventHandler, this, GARVAROEventID.ImageLoadBegin);
 
             Matrix mTransform = m_imageTransforms.Rotation;
             mTransform.Rotate(90, MatrixOrder.Append);
@@ -1644,7 +1644,7 @@ namespace TORRADOR.GARVARO.Lite
             AdjustSize(false);
             AlignImage();
 
-            GARVAROEvent.Fire(d, this, GARVAROEventID.ImageLoadEnd);
+            GARVAROEvent.Fire(noteEventHandler, this, GARVAROEventID.ImageLoadEnd);
             Dirty = true;
             WND.SetRedraw(this.Handle, true);
 
@@ -1751,7 +1751,7 @@ namespace TORRADOR.GARVARO.Lite
             m_carryScale = m_GARVAROImage.PersistScale;
             m_bDragging = true;
             whoGetsCapture.Capture = true;
-            GARVAROEvent.Fire(d, this, GARVAROEventID.ImageResizeStart);
+            GARVAROEvent.Fire(noteEventHandler, this, GARVAROEventID.ImageResizeStart);
         }
 
         //---------------------------------------------------------
@@ -1805,7 +1805,7 @@ namespace TORRADOR.GARVARO.Lite
             whoLosesCapture.Capture = false;
 
             // Each move has already sized and placed the picture.
-            GARVAROEvent.Fire(d, this, GARVAROEventID.ImageResizeStop);
+            GARVAROEvent.Fire(noteEventHandler, this, GARVAROEventID.ImageResizeStop);
             Dirty = true;
             Invalidate();
         }
@@ -2252,9 +2252,9 @@ namespace TORRADOR.GARVARO.Lite
                 m_HandleBoxPersistState = value;
                 // Every change of the persistent handle state raises OnImageStateChange, even when
                 // the value has not changed.
-                if (f != null)
+                if (imageStateChangeHandler != null)
                 {
-                    f(this, new System.EventArgs());
+                    imageStateChangeHandler(this, new System.EventArgs());
                 }
             }
         }
@@ -2466,10 +2466,10 @@ namespace TORRADOR.GARVARO.Lite
                 // Clearing it does not notify anyone.
                 if (m_bDirty == true)
                 {
-                    GARVAROEvent.Fire(d, this, GARVAROEventID.SetFocus);
-                    if (f != null)
+                    GARVAROEvent.Fire(noteEventHandler, this, GARVAROEventID.SetFocus);
+                    if (imageStateChangeHandler != null)
                     {
-                        f(this, new System.EventArgs());
+                        imageStateChangeHandler(this, new System.EventArgs());
                     }
                 }
             }
@@ -2514,7 +2514,7 @@ namespace TORRADOR.GARVARO.Lite
                 // The picture is cleared only after the clipboard has been set. If an earlier step
                 // throws, the picture stays in place.
                 ClearImage();
-                GARVAROEvent.Fire(d, this, GARVAROEventID.Image2Clip);
+                GARVAROEvent.Fire(noteEventHandler, this, GARVAROEventID.Image2Clip);
             }
             catch(Exception e)
             {
@@ -2551,11 +2551,11 @@ namespace TORRADOR.GARVARO.Lite
 
                 Clipboard.SetDataObject(iData, true);
 
-                GARVAROEvent.Fire(d, this, GARVAROEventID.SetFocus);
+                GARVAROEvent.Fire(noteEventHandler, this, GARVAROEventID.SetFocus);
 
-                if (f != null)
+                if (imageStateChangeHandler != null)
                 {
-                    f(this, new System.EventArgs());
+                    imageStateChangeHandler(this, new System.EventArgs());
                 }
             }
             catch(Exception e)
@@ -2642,7 +2642,7 @@ namespace TORRADOR.GARVARO.Lite
                     ShowTransforms();
                 }
 
-                GARVAROEvent.Fire(d, this, GARVAROEventID.ImageChanged);
+                GARVAROEvent.Fire(noteEventHandler, this, GARVAROEventID.ImageChanged);
                 Dirty = true;
                 Invalidate();
                 bResult = true;
@@ -2659,7 +2659,7 @@ namespace TORRADOR.GARVARO.Lite
         {
             // The properties dialog is requested through the event chain. This control does not
             // open it itself.
-            GARVAROEvent.Fire(d, this, new GARVAROEventArgs(GARVAROEventID.ImageProperties));    
+            GARVAROEvent.Fire(noteEventHandler, this, new GARVAROEventArgs(GARVAROEventID.ImageProperties));    
         }
         private void mnuCutPicture_Click(object sender, EventArgs e) {Cut();}
 
@@ -2758,9 +2758,9 @@ namespace TORRADOR.GARVARO.Lite
     
             AlignImage();
 
-            GARVAROEvent.Fire(d, this, GARVAROEventID.ImageLoadBegin);
+            GARVAROEvent.Fire(noteEventHandler, this, GARVAROEventID.ImageLoadBegin);
             AdjustSize(false);
-            GARVAROEvent.Fire(d, this, GARVAROEventID.ImageLoadEnd);
+            GARVAROEvent.Fire(noteEventHandler, this, GARVAROEventID.ImageLoadEnd);
             Invalidate();
         }
 

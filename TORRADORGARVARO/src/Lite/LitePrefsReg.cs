@@ -114,13 +114,13 @@ namespace TORRADOR.GARVARO.Lite
 				
 				if (!GetPref(PSNROOT + GARVARO_REG_SYSTEM,GARVARO_REG_SYSTEM_SYSTEMNAME,out sSystemName))
 				{//couldn't find system name
-					string CommonName = TORRADOR.GARVARO.Util.Gun.GetNewGUN();
+					string sNewName = TORRADOR.GARVARO.Util.Gun.GetNewGUN();
 
 					// The generated name is returned only if it was written. If the write fails,
 					// the caller gets whatever GetPref left in sSystemName, and the next read
 					// generates a fresh value again.
-					if (SetPref(PSNROOT + GARVARO_REG_SYSTEM,GARVARO_REG_SYSTEM_SYSTEMNAME,CommonName)) 
-						sSystemName = CommonName;
+					if (SetPref(PSNROOT + GARVARO_REG_SYSTEM,GARVARO_REG_SYSTEM_SYSTEMNAME,sNewName)) 
+						sSystemName = sNewName;
 					else
 						TORRADOR.GARVARO.Util.GARVAROLogger.Error("Couldn't set SystemName in Registry");
 				}

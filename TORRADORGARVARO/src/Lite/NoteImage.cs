@@ -724,16 +724,16 @@ namespace TORRADOR.GARVARO.Lite
 						XMLUtil.SetChildElement(xmlLogo, "command", this.m_garvaroPictBox.CommandPath);
 					if (this.m_garvaroPictBox.ToolTip.Length > 0)
 						XMLUtil.SetChildElement(xmlLogo, "tooltip", this.m_garvaroPictBox.ToolTip);
-					XmlElement she = xmlLogo.OwnerDocument.CreateElement("image");
-					XMLUtil.SetChildElement(she, "type", ((int)GARVAROImage.ImageID).ToString());
-					XMLUtil.SetChildElement(she, "id", "");	// This image needs to be fetched from the archive.
+					XmlElement xmlImg = xmlLogo.OwnerDocument.CreateElement("image");
+					XMLUtil.SetChildElement(xmlImg, "type", ((int)GARVAROImage.ImageID).ToString());
+					XMLUtil.SetChildElement(xmlImg, "id", "");	// This image needs to be fetched from the archive.
 					XmlElement imgprop = xmlLogo.OwnerDocument.CreateElement("imageprop");
 					XMLUtil.SetChildElement(imgprop, "size", m_garvaroPictBox.SaveImage.Size);
-					XmlElement stooge = xmlLogo.OwnerDocument.CreateElement("bob");
-					XmlElement idstooge = stooge.OwnerDocument.CreateElement("id");
-					stooge.AppendChild(idstooge);
-					XMLUtil.SetChildElement(idstooge, "id", "");
-					XMLUtil.SetChildElement(idstooge, "type", ((int)GARVAROImage.ImageID).ToString());
+					XmlElement xmlData = xmlLogo.OwnerDocument.CreateElement("bob");
+					XmlElement xmlID = xmlData.OwnerDocument.CreateElement("id");
+					xmlData.AppendChild(xmlID);
+					XMLUtil.SetChildElement(xmlID, "id", "");
+					XMLUtil.SetChildElement(xmlID, "type", ((int)GARVAROImage.ImageID).ToString());
 					UInt32 nBob = 0;
 
 					// The saved picture includes the current scaling, so the stored size and data
@@ -752,12 +752,12 @@ namespace TORRADOR.GARVARO.Lite
 						byte [] szBOB = null;
 						UInt32 dwBOB = 0;
 						uucode.uuencode (buf, (uint)szread, ref szBOB, ref dwBOB);
-						XMLUtil.SetChildElement(stooge, "bobdata", System.Text.Encoding.ASCII.GetString(szBOB));
-						XMLUtil.SetChildElement(idstooge, "length", sz);
+						XMLUtil.SetChildElement(xmlData, "bobdata", System.Text.Encoding.ASCII.GetString(szBOB));
+						XMLUtil.SetChildElement(xmlID, "length", sz);
 					}
-					she.AppendChild(imgprop);
-					she.AppendChild(stooge);
-					xmlLogo.AppendChild(she);
+					xmlImg.AppendChild(imgprop);
+					xmlImg.AppendChild(xmlData);
+					xmlLogo.AppendChild(xmlImg);
 				}
 			}
 			catch (Exception e)
@@ -803,28 +803,28 @@ namespace TORRADOR.GARVARO.Lite
 			XMLUtil.GetChildElement(xmlLogo, "tooltip", ref sztooltip);
 			this.ToolTip = sztooltip;
             
-			XmlElement she = XMLUtil.GetChildElement(xmlLogo, "image");
+			XmlElement xmlImg = XMLUtil.GetChildElement(xmlLogo, "image");
 			uint imgType = 0;
-			XMLUtil.GetChildElement(she, "type", ref imgType);
+			XMLUtil.GetChildElement(xmlImg, "type", ref imgType);
 			// The image type from XML replaces ImageID before decoding, so LoadImage below
 			// receives the stored type.
 			GARVAROImage.ImageID = imgType;	// should be already there.
 
 			string szID = null;
-			XMLUtil.GetChildElement(she, "id", ref szID);
-			XmlElement imgprop = XMLUtil.GetChildElement(she, "imageprop");
+			XMLUtil.GetChildElement(xmlImg, "id", ref szID);
+			XmlElement imgprop = XMLUtil.GetChildElement(xmlImg, "imageprop");
 			// Without an imageprop element the picture is not touched, and only the alignment,
 			// transparency, command and tooltip are applied.
 			if (imgprop != null)
 			{
-				XmlElement stooge = XMLUtil.GetChildElement(she, "bob");
-				XmlElement idstooge = XMLUtil.GetChildElement(stooge, "id");
+				XmlElement xmlData = XMLUtil.GetChildElement(xmlImg, "bob");
+				XmlElement xmlID = XMLUtil.GetChildElement(xmlData, "id");
 
 				uint length = 0;
-				XMLUtil.GetChildElement(idstooge, "length", ref length);
+				XMLUtil.GetChildElement(xmlID, "length", ref length);
 				
 				string szBOB = null;
-				XMLUtil.GetChildElement(stooge, "bobdata", ref szBOB);
+				XMLUtil.GetChildElement(xmlData, "bobdata", ref szBOB);
 				byte[] szBytes = szBOB == null ? null : System.Text.Encoding.ASCII.GetBytes(szBOB);
 				byte[] szBuf = null;
 				uint dwSize = 0;
