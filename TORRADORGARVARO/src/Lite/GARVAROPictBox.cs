@@ -724,8 +724,8 @@ namespace TORRADOR.GARVARO.Lite
                 // the file reports zero or a very small resolution.
                 float horzRes = Math.Max(72.0f, m_GARVAROImage.Image.HorizontalResolution);
                 float vertRes = Math.Max(72.0f, m_GARVAROImage.Image.VerticalResolution);
-                float width   = (float)m_GARVAROImage.Image.Width / (float)horzRes;
-                float height  = (float)m_GARVAROImage.Image.Height / (float)vertRes;
+                float width   = (float)m_GARVAROImage.Image.Width / horzRes;
+                float height  = (float)m_GARVAROImage.Image.Height / vertRes;
 
                 g = Parent.CreateGraphics();
 
@@ -2768,9 +2768,9 @@ namespace TORRADOR.GARVARO.Lite
         private bool IsExecutableURL(string sCommand)
         {
             bool bResult = false;
-            string[] aProcotol = new string[] 
+            string[] aProtocol = new string[] 
                 {"HTTP://", "HTTPS://", "FTP://", "MAILTO:", "GOPHER://"};
-            foreach (string sProto in aProcotol)
+            foreach (string sProto in aProtocol)
             {
                 if (sCommand.Length >= sProto.Length)
                 {

@@ -1300,10 +1300,10 @@ namespace TORRADOR.GARVARO.Util
 				// Read the stream in small pieces to deal with COM issue
 				do
 				{
-                    byte[] tRej;
+                    byte[] arrData;
                     int n = (count > 500) ? 500 : count;
-                    Read(out tRej, n);
-                    System.Array.Copy(tRej, 0, buffer, offset, n);
+                    Read(out arrData, n);
+                    System.Array.Copy(arrData, 0, buffer, offset, n);
 					count -= n;
 					offset += n;
 					bRet += n;

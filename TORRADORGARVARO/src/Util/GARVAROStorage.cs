@@ -225,12 +225,12 @@ namespace TORRADOR.GARVARO.Util
             return 0xFFFFFFFF;
         }
 
-        public uint MoveElementTo( string stringpwcsName, UCOMIStorage pstgDest,
+        public uint MoveElementTo( string pwcsName, UCOMIStorage pstgDest,
 							       string pwcsNewName, uint grfFlags )
         {
             try
             {
-                return _stg.MoveElementTo( stringpwcsName, pstgDest, pwcsNewName, grfFlags);
+                return _stg.MoveElementTo( pwcsName, pstgDest, pwcsNewName, grfFlags);
             }
             catch (Exception e)
             {

@@ -31,7 +31,7 @@ namespace TORRADOR.GARVARO.Util
 		[PreserveSig]
 		uint CopyTo(uint ciidExclude, IntPtr rgiidExclude, [MarshalAs(UnmanagedType.LPWStr)] string snbExclude, UCOMIStorage pstgDest);
 		[PreserveSig]
-		uint MoveElementTo([MarshalAs(UnmanagedType.LPWStr)] string stringpwcsName, UCOMIStorage pstgDest, [MarshalAs(UnmanagedType.LPWStr)] string pwcsNewName, uint grfFlags);
+		uint MoveElementTo([MarshalAs(UnmanagedType.LPWStr)] string pwcsName, UCOMIStorage pstgDest, [MarshalAs(UnmanagedType.LPWStr)] string pwcsNewName, uint grfFlags);
 		[PreserveSig]
 		uint Commit(uint grfCommitFlags);
 		[PreserveSig]
